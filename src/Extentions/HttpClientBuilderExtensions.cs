@@ -1,0 +1,21 @@
+using System.Net.Http;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace MelveVo.Plugin.Feed.AutomaticUpdates.Extentions;
+
+public static class HttpClientBuilderExtensions
+{
+    /// <summary>
+    /// Configures the primary http handler to accept any server certificate
+    /// </summary>
+    /// <param name="httpClientBuilder">http client builder</param>
+    public static void WithIgnoreSSL(this IHttpClientBuilder httpClientBuilder)
+    {
+        httpClientBuilder.ConfigurePrimaryHttpMessageHandler(_ =>
+        {
+            var handler = new HttpClientHandler();
+            handler.ServerCertificateCustomValidationCallback = (_, _, _, _) => { return true; };
+            return handler;
+        });
+    }
+}

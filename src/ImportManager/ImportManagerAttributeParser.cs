@@ -1,0 +1,274 @@
+using System.Xml;
+
+namespace MelveVo.Plugin.Feed.AutomaticUpdates.ImportManager;
+
+public class ImportManagerAttributeParser : IImportManagerAttributeParser
+{
+    public ImportManagerAttributeParser()
+    {
+
+    }
+
+
+    public virtual string AddFTPSettings(string attributes, string protocol, string hostname, string port, string username, string password, bool passivemode)
+    {
+        string result = string.Empty;
+
+        try
+        {
+            protocol = string.IsNullOrWhiteSpace(protocol) ? "" : protocol.Trim();
+            hostname = string.IsNullOrWhiteSpace(hostname) ? "" : hostname.Trim();
+            port = string.IsNullOrWhiteSpace(port) ? "" : port.Trim();
+            username = string.IsNullOrWhiteSpace(username) ? "" : username.Trim();
+            password = string.IsNullOrWhiteSpace(password) ? "" : password.Trim();
+
+            var doc = new XmlDocument();
+
+            if (string.IsNullOrEmpty(attributes))
+            {
+                XmlElement rootElemLoc = doc.CreateElement("FTPInformation");
+                doc.AppendChild(rootElemLoc);
+            }
+            else
+            {
+                doc.LoadXml(attributes);
+            }
+
+            XmlElement rootElem = (XmlElement)doc.SelectSingleNode("FTPInformation");
+
+            //protocol (FTP,FTPS,SFTP)
+            XmlElement ftpProtocolElem = doc.CreateElement("FTPProtocol");
+            ftpProtocolElem.InnerText = protocol;
+            rootElem.AppendChild(ftpProtocolElem);
+            //hostname
+            XmlElement ftpHostnameElem = doc.CreateElement("FTPHostname");
+            ftpHostnameElem.InnerText = hostname;
+            rootElem.AppendChild(ftpHostnameElem);
+            //port
+            XmlElement ftpPortElem = doc.CreateElement("FTPPort");
+            ftpPortElem.InnerText = port;
+            rootElem.AppendChild(ftpPortElem);
+            //username
+            XmlElement ftpUsernameElem = doc.CreateElement("FTPUsername");
+            ftpUsernameElem.InnerText = username;
+            rootElem.AppendChild(ftpUsernameElem);
+            //password
+            XmlElement ftpPasswordElem = doc.CreateElement("FTPPassword");
+            ftpPasswordElem.InnerText = password;
+            rootElem.AppendChild(ftpPasswordElem);
+            //passive mode (False/True)
+            XmlElement ftpPassiveModeElem = doc.CreateElement("FTPPassiveMode");
+            ftpPassiveModeElem.InnerText = passivemode.ToString();
+            rootElem.AppendChild(ftpPassiveModeElem);
+
+            result = doc.OuterXml;
+        }
+        catch (Exception) { }
+
+        return result;
+    }
+
+    public virtual void GetFTPSettings(string attributes, out string protocol, out string hostname, out string port, out string username, out string password, out bool passivemode)
+    {
+        protocol = string.Empty;
+        hostname = string.Empty;
+        port = string.Empty;
+        username = string.Empty;
+        password = string.Empty;
+        passivemode = false;
+
+
+        if (string.IsNullOrWhiteSpace(attributes))
+        {
+            return;
+        }
+
+        try
+        {
+            var _xmlDoc = new XmlDocument();
+            _xmlDoc.LoadXml(attributes);
+
+            XmlElement policyElemProtocol = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPProtocol");
+            XmlElement policyElemHostname = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPHostname");
+            XmlElement policyElemPort = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPort");
+            XmlElement policyElemUsername = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPUsername");
+            XmlElement policyElemPassword = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPassword");
+            XmlElement policyElemPassiveMode = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPassiveMode");
+
+
+            if (policyElemProtocol != null)
+            {
+                protocol = policyElemProtocol.InnerText;
+            }
+
+            if (policyElemHostname != null)
+            {
+                hostname = policyElemHostname.InnerText;
+            }
+
+            if (policyElemPort != null)
+            {
+                port = policyElemPort.InnerText;
+            }
+
+            if (policyElemUsername != null)
+            {
+                username = policyElemUsername.InnerText;
+            }
+
+            if (policyElemPassword != null)
+            {
+                password = policyElemPassword.InnerText;
+            }
+
+
+            if (policyElemPassiveMode != null)
+            {
+                if (!bool.TryParse(policyElemPassiveMode.InnerText, out passivemode))
+                    passivemode = false;
+            }
+
+        }
+        catch (Exception) { }
+    }
+
+    public virtual string GetFTPServerFingerprint(string attributes)
+    {
+        if (string.IsNullOrWhiteSpace(attributes))
+        {
+            return string.Empty;
+        }
+
+        try
+        {
+            var _xmlDoc = new XmlDocument();
+            _xmlDoc.LoadXml(attributes);
+            XmlElement policyElemFingerprint = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPServerFingerprint");
+            if (policyElemFingerprint != null)
+            {
+                return policyElemFingerprint.InnerText;
+            }
+
+        }
+        catch (Exception)
+        {
+
+        }
+
+        return string.Empty;
+    }
+
+    public virtual string SetFTPServerFingerprint(string attributes, string fingerprint)
+    {
+        fingerprint = string.IsNullOrWhiteSpace(fingerprint) ? "" : fingerprint.Trim();
+
+        try
+        {
+            var doc = new XmlDocument();
+
+            if (string.IsNullOrEmpty(attributes))
+            {
+                XmlElement rootElemLoc = doc.CreateElement("TemplateInformation");
+                doc.AppendChild(rootElemLoc);
+            }
+            else
+            {
+                doc.LoadXml(attributes);
+            }
+
+            XmlElement rootElem = (XmlElement)doc.SelectSingleNode("TemplateInformation");
+
+            if (rootElem == null)
+            {
+                return attributes;
+            }
+
+            XmlElement servFingerprintElem = (XmlElement)rootElem.SelectSingleNode("FTPServerFingerprint");
+            if (servFingerprintElem == null)
+            {
+                servFingerprintElem = doc.CreateElement("FTPServerFingerprint");
+                rootElem.AppendChild(servFingerprintElem);
+            }
+
+            servFingerprintElem.InnerText = fingerprint;
+
+            return doc.OuterXml;
+
+        }
+        catch (Exception) { }
+
+        return attributes;
+    }
+
+
+    //*************************************************
+    public virtual string AddSheduleSettings(string attributes, List<string> dayweeks, List<string> times)
+    {
+        string result = string.Empty;
+
+        try
+        {
+            var doc = new XmlDocument();
+
+            if (string.IsNullOrEmpty(attributes))
+            {
+                XmlElement rootElemLoc = doc.CreateElement("FestPlanSettings");
+                doc.AppendChild(rootElemLoc);
+            }
+            else
+            {
+                doc.LoadXml(attributes);
+            }
+
+            XmlElement rootElem = (XmlElement)doc.SelectSingleNode("FestPlanSettings");
+
+            //dayweek
+            XmlElement dayweeksElem = doc.CreateElement("FestPlanDayWeeks");
+            dayweeksElem.InnerText = string.Join(";", dayweeks);
+            rootElem.AppendChild(dayweeksElem);
+            //time
+            XmlElement timesElem = doc.CreateElement("FestPlanTimes");
+            timesElem.InnerText = string.Join(";", times);
+            rootElem.AppendChild(timesElem);
+
+
+            result = doc.OuterXml;
+        }
+        catch (Exception) { }
+
+        return result;
+    }
+
+    public virtual void GetSheduleSettings(string attributes, out List<string> dayweeks, out List<string> times)
+    {
+        dayweeks = new List<string>();
+        times = new List<string>();
+
+        if (string.IsNullOrWhiteSpace(attributes))
+        {
+            return;
+        }
+
+        try
+        {
+            var _xmlDoc = new XmlDocument();
+            _xmlDoc.LoadXml(attributes);
+
+            XmlElement policyElemDayWeeks = (XmlElement)_xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanDayWeeks");
+            XmlElement policyElemTimes = (XmlElement)_xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanTimes");
+
+
+            if ((policyElemDayWeeks != null) && !string.IsNullOrWhiteSpace(policyElemDayWeeks.InnerText))
+            {
+                dayweeks = policyElemDayWeeks.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            }
+
+            if ((policyElemTimes != null) && !string.IsNullOrWhiteSpace(policyElemTimes.InnerText))
+            {
+                times = policyElemTimes.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            }
+
+        }
+        catch (Exception) { }
+    }
+}
