@@ -2,7 +2,6 @@ using MelveVo.Plugin.Feed.AutomaticUpdates.Logger;
 using Nop.Core;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Infrastructure;
-using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Helpers;
 using Nop.Services.Plugins;

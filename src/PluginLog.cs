@@ -1,5 +1,4 @@
 using Nop.Core.Domain.Messages;
-using Nop.Services.Common;
 using System;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates;

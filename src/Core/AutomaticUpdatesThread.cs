@@ -287,7 +287,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                             if (emailAccount != null)
                             {
-                                var currentReports = await feedManagerService.GetAllImportReportsAsync(createdFromUtc: currentDate, templateId:i.Id);
+                                var currentReports = await feedManagerService.GetAllImportReportsAsync(createdFromUtc: currentDate, importTemplateId:i.Id);
 
                                 var firstReport = currentReports.FirstOrDefault();
 

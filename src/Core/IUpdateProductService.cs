@@ -13,5 +13,5 @@ public partial interface IUpdateProductService
     /// <param name="importTemplate">Import uploadUpdate</param>
     /// <param name="row">Row</param>
     /// <returns>Result</returns>
-    Task<(bool, string)> ImportEntityAsync(UpdateTemplate importTemplate, RowItem row);
+    Task<(bool IsImported, string ErrorMessage)> ImportEntityAsync(UpdateTemplate importTemplate, RowItem row);
 }

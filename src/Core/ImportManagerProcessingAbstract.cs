@@ -230,7 +230,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 return dic;
             }
 
-            if (!dic.ContainsKey((int)ProductColumnDestination.Sku))
+            if (!dic.ContainsKey((int)ProductColumnDestination.Key))
             {
                 dic.Clear();
                 if (showDebugInfo)
@@ -678,8 +678,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             #region get SKU from row
 
             string Sku = "";
-            if (rows.Count() > colMappings[(int)ProductColumnDestination.Sku].ColumnSourceId)
-                Sku = rows[colMappings[(int)ProductColumnDestination.Sku].ColumnSourceId];
+            if (rows.Count() > colMappings[(int)ProductColumnDestination.Key].ColumnSourceId)
+                Sku = rows[colMappings[(int)ProductColumnDestination.Key].ColumnSourceId];
 
             if (string.IsNullOrWhiteSpace(Sku))
             {

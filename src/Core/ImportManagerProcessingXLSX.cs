@@ -9,7 +9,6 @@ using ClosedXML.Excel;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Domain;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Logger;
 using Nop.Core;
-using Nop.Core.Domain.Media;
 using Nop.Core.Infrastructure;
 using Nop.Services.Catalog;
 using Nop.Services.Localization;

@@ -310,7 +310,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 if (productAttributeCombination != null)
                     combinations.Add(productAttributeCombination);
             }
-            else if (importTemplate.ProductKey == ProductKey.ProductId)
+            else if (importTemplate.ProductKey == ProductKey.Id)
             {
                 combinations.AddRange(await _productAttributeService.GetProductAttributeCombinationByProductIdAsync(row.Key));
             }
@@ -386,7 +386,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
             await LogDebugInfoMessageAsync($"Start find entity with key: {productKey}");
 
-            if (importTemplate.ProductKey == ProductKey.ProductId)
+            if (importTemplate.ProductKey == ProductKey.Id)
             {
                 var idResult = int.TryParse(productKey, out var productId);
                 if (!idResult)

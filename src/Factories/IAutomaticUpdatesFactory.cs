@@ -29,7 +29,7 @@ public partial interface IAutomaticUpdatesFactory
     /// <param name="importTemplate">Import uploadUpdate, null for create mode</param>
     /// <param name="excludeProperties">Whether to exclude populating some of properties to model</param>
     /// <returns>Export provider model</returns>
-    Task<UpdateTemplateModel> PrepareUpdateTemplateModelAsync(UpdateTemplateModel model, UpdateTemplate importTemplate, bool excludeProperties);
+    Task<UpdateTemplateModel> PrepareUpdateTemplateModelAsync(UpdateTemplateModel model, UpdateTemplate importTemplate, bool excludeProperties = false);
 
     /// <summary>
     /// Prepare update uploadUpdate history list model

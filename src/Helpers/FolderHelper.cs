@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
 
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new FNSLogger(showDebugInfo);
+            var fnsLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try
@@ -116,7 +116,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
 
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new FNSLogger(showDebugInfo);
+            var fnsLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try
@@ -139,7 +139,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
         {
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new FNSLogger(showDebugInfo);
+            var fnsLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try

@@ -1,4 +1,5 @@
 using System.Xml;
+using MelveVo.Plugin.Feed.AutomaticUpdates.Core;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.ImportManager;
 
@@ -168,7 +169,7 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
 
             if (string.IsNullOrEmpty(attributes))
             {
-                XmlElement rootElemLoc = doc.CreateElement("TemplateInformation");
+                XmlElement rootElemLoc = doc.CreateElement("FTPInformation");
                 doc.AppendChild(rootElemLoc);
             }
             else
@@ -176,7 +177,7 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
                 doc.LoadXml(attributes);
             }
 
-            XmlElement rootElem = (XmlElement)doc.SelectSingleNode("TemplateInformation");
+            XmlElement rootElem = (XmlElement)doc.SelectSingleNode("FTPInformation");
 
             if (rootElem == null)
             {

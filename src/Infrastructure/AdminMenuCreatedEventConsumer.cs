@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Feed.AutomaticUpdates.Security;
 using Nop.Services.Events;
 using Nop.Services.Localization;
 using Nop.Services.Security;
@@ -35,7 +36,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
         if (eventMessage?.RootMenuItem == null)
             return;
 
-        if (!await _permissionService.AuthorizeAsync(AutomaticUpdatesPermissionProvider.AccessAutomaticUpdatesPages))
+        if (!await _permissionService.AuthorizeAsync(AutomaticUpdatesPermission.PLUGIN_MANAGE))
             return;
 
         var rootNode = eventMessage.RootMenuItem;
@@ -58,7 +59,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
         {
             Title = await _localizationService.GetResourceAsync("Admin.ZENDATRA.AutomaticUpdates.ZENDATRA_AutomaticUpdates"),
             Visible = true,
-            SystemName = AutomaticUpdatesPermissionProvider.AccessAutomaticUpdatesPages,
+            SystemName = AutomaticUpdatesPermission.PLUGIN_MANAGE,
             IconClass = "far fa-dot-circle",
         };
 
@@ -73,7 +74,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
             Title = await _localizationService.GetResourceAsync("Admin.ZENDATRA.AutomaticUpdates.AdminMenu.ConfigurePlugin"),
             Url = "~/Admin/AutomaticUpdates/Configure",
             Visible = true,
-            SystemName = $"{AutomaticUpdatesDefaults.SystemName}.Configure",
+            SystemName = $"{PluginLog.SystemName}.Configure",
             IconClass = "far fa-circle",
         };
 
@@ -84,7 +85,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
             Title = await _localizationService.GetResourceAsync("Admin.ZENDATRA.AutomaticUpdates.Menu.ConfigurationUpdateProducts"),
             Url = "~/Admin/AutomaticUpdates/ImportTemplate",
             Visible = true,
-            SystemName = $"{AutomaticUpdatesDefaults.SystemName}.ImportTemplate",
+            SystemName = $"{PluginLog.SystemName}.ImportTemplate",
             IconClass = "far fa-circle",
         };
 
@@ -96,7 +97,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
             Title = await _localizationService.GetResourceAsync("Admin.ZENDATRA.AutomaticUpdates.Menu.updateProductHistory"),
             Url = "~/Admin/AutomaticUpdates/ImportHistory",
             Visible = true,
-            SystemName = $"{AutomaticUpdatesDefaults.SystemName}.UpdateProductHistory",
+            SystemName = $"{PluginLog.SystemName}.UpdateProductHistory",
             IconClass = "far fa-circle",
         };
 

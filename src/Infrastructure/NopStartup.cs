@@ -3,6 +3,7 @@ using FluentValidation;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Core;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Extentions;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Factories;
+using MelveVo.Plugin.Feed.AutomaticUpdates.ImportManager;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Logger;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Models;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Services;

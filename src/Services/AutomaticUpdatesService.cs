@@ -4,9 +4,6 @@ using Nop.Data;
 using Nop.Services.Customers;
 using LinqToDB;
 using Nop.Core.Domain.Catalog;
-using Nop.Core.Domain.Directory;
-using Nop.Core.Domain.Orders;
-using Nop.Services.Directory;
 using System.Security.Cryptography;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.Services;

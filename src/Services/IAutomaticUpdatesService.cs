@@ -55,7 +55,7 @@ public partial interface IAutomaticUpdatesService
     /// <param name="pageIndex">Page index</param>
     /// <param name="pageSize">Page size</param>
     /// <returns>Import history</returns>
-    Task<IPagedList<UpdateReport>> GetAllImportReportsAsync(DateTime? fromUtc = null, DateTime? toUtc = null, ReportLevel? reportLevel = null, int importTemplatetId = 0, int pageIndex = 0, int pageSize = int.MaxValue - 1);
+    Task<IPagedList<UpdateReport>> GetAllImportReportsAsync(DateTime? createdFromUtc = null, DateTime? createdToUtc = null, ReportLevel? reportLevel = null, int importTemplateId = 0, int pageIndex = 0, int pageSize = int.MaxValue - 1);
 
     /// <summary>
     /// Gets an import history by identifier
