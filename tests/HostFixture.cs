@@ -17,13 +17,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Tests;
 public sealed class HostFixture : IAsyncLifetime
 {
     private readonly NopEngine _previousEngine = EngineContext.Current;
-    private readonly string[] _extraArgs;
-
-    public HostFixture() : this([]) { }
-
-    public HostFixture(params string[] extraArgs)
+    public HostFixture()
     {
-        _extraArgs = extraArgs;
         RootPath = Path.Combine(Path.GetTempPath(), "au-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(RootPath);
     }
@@ -42,10 +37,13 @@ public sealed class HostFixture : IAsyncLifetime
         return port;
     }
 
+    /// <summary>Extra arguments of the host, set before it starts.</summary>
+    public string[] ExtraArgs { get; set; } = [];
+
     public async Task InitializeAsync()
     {
         BaseUrl = $"http://127.0.0.1:{FreePort()}";
-        App = await NopHost.BuildAsync(["--urls", BaseUrl, "--RootPath", RootPath, .. _extraArgs]);
+        App = await NopHost.BuildAsync(["--urls", BaseUrl, "--RootPath", RootPath, .. ExtraArgs]);
         await App.StartAsync();
         Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, UseCookies = true, CookieContainer = new CookieContainer() })
         {

@@ -169,7 +169,7 @@ public class AutomaticUpdatesController : BaseAdminController
             }
         }
 
-        importTemplate.SheduleSettingsXML = _attributeParser.AddSheduleSettings(importTemplate.SheduleSettingsXML, Hours, DayOfWeek);
+        importTemplate.SheduleSettingsXML = _attributeParser.AddSheduleSettings(importTemplate.SheduleSettingsXML, DayOfWeek, Hours);
 
     }
 
@@ -421,7 +421,7 @@ public class AutomaticUpdatesController : BaseAdminController
             ErrorNotification(message);
         }
 
-        return RedirectToAction("Columns", new { Id = importTemplate.Id });
+        return RedirectToAction("Edit", new { id = importTemplate.Id });
     }
 
     [HttpPost]

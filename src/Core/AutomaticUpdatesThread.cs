@@ -466,9 +466,9 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                 var data = new FormUrlEncodedContent(new[]
                 {
-                    new KeyValuePair<string, string>("rnd", importTemplate.Id.ToString()),
+                    new KeyValuePair<string, string>("id", importTemplate.Id.ToString()),
                     new KeyValuePair<string, string>("fake",  fake.ToString()),
-                    new KeyValuePair<string, string>("sec", secret)
+                    new KeyValuePair<string, string>("secret", secret)
                 });
 
                 try

@@ -70,7 +70,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             if (importTemplate.EncodingId == 2)
                 return Encoding.GetEncoding(1251);
             if (importTemplate.EncodingId == 3)
-                return Encoding.GetEncoding(866);
+                return Encoding.GetEncoding(28597);
 
             return Encoding.UTF8;
         }

@@ -48,10 +48,10 @@ public partial interface IAutomaticUpdatesService
     /// <summary>
     /// Gets all import history
     /// </summary>
-    /// <param name="fromUtc">Log item creation from; null to load all records</param>
-    /// <param name="toUtc">Log item creation to; null to load all records</param>
+    /// <param name="createdFromUtc">Log item creation from; null to load all records</param>
+    /// <param name="createdToUtc">Log item creation to; null to load all records</param>
     /// <param name="reportLevel">Report level id; value if it equals null, else success level</param>
-    /// <param name="importTemplatetId">Import uploadUpdate</param>
+    /// <param name="importTemplateId">Import uploadUpdate</param>
     /// <param name="pageIndex">Page index</param>
     /// <param name="pageSize">Page size</param>
     /// <returns>Import history</returns>
