@@ -23,7 +23,7 @@ public sealed class HostFixture : IAsyncLifetime
         Directory.CreateDirectory(RootPath);
     }
 
-    public string RootPath { get; }
+    public string RootPath { get; set; }
     public string BaseUrl { get; private set; }
     public WebApplication App { get; private set; }
     public HttpClient Client { get; private set; }

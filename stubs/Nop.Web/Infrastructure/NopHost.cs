@@ -85,8 +85,12 @@ public static class NopHost
     {
         var mvc = services.AddControllersWithViews().AddRazorRuntimeCompilation(options =>
             options.FileProviders.Add(new PhysicalFileProvider(AppContext.BaseDirectory)));
-        foreach (var descriptor in PluginManager.Descriptors)
-            mvc.AddApplicationPart(descriptor.Assembly);
+        mvc.ConfigureApplicationPartManager(manager =>
+        {
+            foreach (var assembly in PluginManager.Descriptors.Select(d => d.Assembly).Append(typeof(NopHost).Assembly))
+                if (!manager.ApplicationParts.OfType<Microsoft.AspNetCore.Mvc.ApplicationParts.AssemblyPart>().Any(p => p.Assembly == assembly))
+                    manager.ApplicationParts.Add(new Microsoft.AspNetCore.Mvc.ApplicationParts.AssemblyPart(assembly));
+        });
         services.Configure<Microsoft.AspNetCore.Mvc.Razor.RazorViewEngineOptions>(options => options.AreaViewLocationFormats.Add("/Views/{1}/{0}.cshtml"));
         services.AddFluentValidationAutoValidation();
         services.AddHttpContextAccessor();
