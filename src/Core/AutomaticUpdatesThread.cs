@@ -165,7 +165,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                         try
                         {
 
-                            var files = nopFileProvider.GetFiles(folder, $"*{importTemplate.Id}*.csv", true);
+                            var files = nopFileProvider.GetFiles(folder, $"Import_{importTemplate.Id}_*", true);
                             foreach (var file in files)
                             {
                                 name = file;
@@ -383,10 +383,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                     int hour = 0;
                     int min = 0;
-                    if (!int.TryParse(h.Substring(0, 2), out hour) || !int.TryParse(h.Substring(3, 2), out min))
+                    if (!DateTime.TryParse(h, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var time))
                     {
                         continue;
                     }
+                    (hour, min) = (time.Hour, time.Minute);
                     
                     if (showDebugInfo)
                     {
