@@ -553,7 +553,7 @@ public class AutomaticUpdatesController : BaseAdminController
                 }
 
                 var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
-                var directory = fileProvider.Combine(fileProvider.MapPath("UploadedFiles"), "ImportTemplate");
+                var directory = fileProvider.Combine(fileProvider.MapPath("~/content/files"), AutomaticUpdatesDefaults.IMPORTS_DIRECTORY);
                 var path = fileProvider.Combine(directory, UploadZipFileHelper.CreateImportFileName(importTemplate));
 
                 try

@@ -154,7 +154,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 if (!importTemplate.IsImportFile(localFileName, true))
                     extension += ".bak";
 
-                string backupFileName = $"{importTemplate.Id}_{DateTime.UtcNow.ToString("yyyyMMddHHmmss")}_{fileProvider.GetFileNameWithoutExtension(localFileName)}{extension}";
+                string backupFileName = $"Import_{importTemplate.Id}_{DateTime.UtcNow.ToString("yyyyMMddHHmmss")}_{fileProvider.GetFileNameWithoutExtension(localFileName)}{extension}";
 
                 if (showDebugInfo)
                     await LogMessageAsync($"FTPServiceID: {importTemplate.Id} backup file name: '{backupFileName}'");

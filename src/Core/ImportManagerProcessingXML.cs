@@ -163,6 +163,7 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                     // Extract subelement from LvL-2 column before processing Lvl-1 columns
                     if (source.Contains("@lvl-2"))
                     {
+                        source = source.Replace("@lvl-2", "");
                         var lvl2 = source.Substring(0, source.LastIndexOf('/'));
                         source = source.Substring(source.LastIndexOf('/') + 1);
 

@@ -355,7 +355,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
                             folder = fileProvider.MapPath(folder);
                         if (fileProvider.DirectoryExists(folder))
                         {
-                            var files = fileProvider.GetFiles(folder, $"template_{importTemplate.Id}_*", true);
+                            var files = fileProvider.GetFiles(folder, $"Import_{importTemplate.Id}_*", true);
                             foreach (var f in files)
                                 model.BackupFiles.Add(fileProvider.GetFileName(f));
                         }

@@ -151,7 +151,7 @@ public static class UploadZipFileHelper
     public static Task DeleteFileAsync(UpdateTemplate importTemplate)
     {
         var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
-        var dir = fileProvider.Combine(fileProvider.MapPath("~/content/uploadedFiles"), AutomaticUpdatesDefaults.IMPORTS_DIRECTORY);
+        var dir = fileProvider.Combine(fileProvider.MapPath("~/content/files"), AutomaticUpdatesDefaults.IMPORTS_DIRECTORY);
         string zipfile = fileProvider.Combine(dir, UploadZipFileHelper.CreateImportFileName(importTemplate));
         string dir2 = fileProvider.Combine(dir, importTemplate.Id.ToString());
         try
