@@ -88,6 +88,22 @@ public sealed class HostFixture : IAsyncLifetime
             return entity;
         });
 
+    /// <summary>The entity as it is stored now.</summary>
+    public Task<T> ReloadAsync<T>(T entity) where T : BaseEntity =>
+        WithServicesAsync(sp => sp.GetRequiredService<IRepository<T>>().GetByIdAsync(entity.Id));
+
+    /// <summary>Presses the edit page's run button (or its test-mode one) of a template.</summary>
+    public async Task RunTemplateAsync(int templateId, bool fake = false) =>
+        (await PostFormAsync("/Admin/AutomaticUpdates/Edit", ("Id", templateId.ToString()), (fake ? "starttaskfaketemplate" : "starttasktemplate", "x")))
+            .EnsureSuccessStatusCode();
+
+    /// <summary>Runs the plugin's schedule task at once, as the schedule tasks page's Run now link does.</summary>
+    public async Task RunScheduleTaskAsync()
+    {
+        var task = (await AllAsync<Nop.Core.Domain.ScheduleTasks.ScheduleTask>()).Single(t => t.Type == AutomaticUpdatesDefaults.TaskType);
+        (await Client.GetAsync($"/Admin/ScheduleTask/RunNow/{task.Id}")).EnsureSuccessStatusCode();
+    }
+
     /// <summary>Posts a form, as a page does.</summary>
     public Task<HttpResponseMessage> PostFormAsync(string url, params (string Key, string Value)[] fields) =>
         Client.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value))));

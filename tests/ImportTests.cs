@@ -2,14 +2,12 @@ using System.Text;
 using ClosedXML.Excel;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Domain;
 using Microsoft.Extensions.DependencyInjection;
-using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Vendors;
 using Nop.Services.Configuration;
-using Nop.Data;
 using D = MelveVo.Plugin.Feed.AutomaticUpdates.Domain.ProductColumnDestination;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.Tests;
@@ -51,8 +49,7 @@ public class ImportTests(HostFixture host)
     {
         var before = (await host.AllAsync<UpdateReport>()).Count(r => r.ImportTemplateId == template.Id);
         await File.WriteAllBytesAsync(Path.Combine(template.FileFolder, fileName), content);
-        var response = await host.PostFormAsync("/Admin/AutomaticUpdates/Edit", ("Id", template.Id.ToString()), (fake ? "starttaskfaketemplate" : "starttasktemplate", "x"));
-        response.EnsureSuccessStatusCode();
+        await host.RunTemplateAsync(template.Id, fake);
         var reports = (await host.AllAsync<UpdateReport>()).Where(r => r.ImportTemplateId == template.Id).OrderBy(r => r.Id).ToList();
         Assert.Equal(before + 1, reports.Count);
         return reports[^1];
@@ -68,9 +65,6 @@ public class ImportTests(HostFixture host)
         return host.InsertAsync(product);
     }
 
-    private Task<T> ReloadAsync<T>(T entity) where T : BaseEntity =>
-        host.WithServicesAsync(sp => sp.GetRequiredService<IRepository<T>>().GetByIdAsync(entity.Id));
-
     [Fact]
     public async Task CsvReadsEnclosedFieldsByHeaderNameWithDecimalComma()
     {
@@ -83,8 +77,8 @@ public class ImportTests(HostFixture host)
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
         Assert.Contains("Rows read: 2", report.FullMessage);
         Assert.Contains("Products updated: 2", report.FullMessage);
-        Assert.Equal(12.50m, (await ReloadAsync(first)).Price);
-        Assert.Equal(7.25m, (await ReloadAsync(second)).Price);
+        Assert.Equal(12.50m, (await host.ReloadAsync(first)).Price);
+        Assert.Equal(7.25m, (await host.ReloadAsync(second)).Price);
     }
 
     [Fact]
@@ -103,7 +97,7 @@ public class ImportTests(HostFixture host)
 
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
         Assert.Contains("Products updated: 1", report.FullMessage);
-        product = await ReloadAsync(product);
+        product = await host.ReloadAsync(product);
         Assert.Equal((3.5m, 6), (product.Price, product.StockQuantity));
     }
 
@@ -127,7 +121,7 @@ public class ImportTests(HostFixture host)
             var report = await RunAsync(template, "prices.csv", [.. writer.GetPreamble(), .. writer.GetBytes($"{key};{price}\n{product.Sku};21,5\n")]);
 
             Assert.True(report.ReportLevel == ReportLevel.Success, $"{setting}: {report.FullMessage}");
-            Assert.Equal(21.5m, (await ReloadAsync(product)).Price);
+            Assert.Equal(21.5m, (await host.ReloadAsync(product)).Price);
         }
     }
 
@@ -160,8 +154,8 @@ public class ImportTests(HostFixture host)
 
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
         Assert.Contains("Products updated: 2", report.FullMessage);
-        first = await ReloadAsync(first);
-        second = await ReloadAsync(second);
+        first = await host.ReloadAsync(first);
+        second = await host.ReloadAsync(second);
         Assert.Equal((19.99m, 4, 8.5m), (first.Price, first.StockQuantity, second.Price));
     }
 
@@ -187,9 +181,9 @@ public class ImportTests(HostFixture host)
 
         Assert.True(report.ReportLevel == ReportLevel.Success, report.FullMessage);
         Assert.Contains("Products updated: 2", report.FullMessage);
-        first = await ReloadAsync(first);
+        first = await host.ReloadAsync(first);
         Assert.Equal((13.75m, 7), (first.Price, first.StockQuantity));
-        Assert.Equal(33m, (await ReloadAsync(second)).Price);
+        Assert.Equal(33m, (await host.ReloadAsync(second)).Price);
     }
 
     [Fact]
@@ -225,9 +219,9 @@ public class ImportTests(HostFixture host)
         }
 
         Assert.Equal([1m, 10m, 2m, 10m, 3m, 10m, 4m], [
-            (await ReloadAsync(byId)).Price, (await ReloadAsync(inOtherWarehouse)).Price, (await ReloadAsync(inWarehouse)).Price,
-            (await ReloadAsync(ofOtherVendor)).Price, (await ReloadAsync(ofVendor)).Price,
-            (await ReloadAsync(withoutManufacturer)).Price, (await ReloadAsync(ofManufacturer)).Price]);
+            (await host.ReloadAsync(byId)).Price, (await host.ReloadAsync(inOtherWarehouse)).Price, (await host.ReloadAsync(inWarehouse)).Price,
+            (await host.ReloadAsync(ofOtherVendor)).Price, (await host.ReloadAsync(ofVendor)).Price,
+            (await host.ReloadAsync(withoutManufacturer)).Price, (await host.ReloadAsync(ofManufacturer)).Price]);
     }
 
     [Fact]
@@ -240,7 +234,7 @@ public class ImportTests(HostFixture host)
         var report = await RunAsync(template, "prices.csv", $"sku;price;old;cost;amount;base\n{product.Sku};100;130,5;50;2;1\n");
 
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
-        product = await ReloadAsync(product);
+        product = await host.ReloadAsync(product);
         Assert.Equal((120m, 130.5m, 55m, 3m, 1m), (product.Price, product.OldPrice, product.ProductCost, product.BasepriceAmount, product.BasepriceBaseAmount));
     }
 
@@ -278,8 +272,8 @@ public class ImportTests(HostFixture host)
             await SetBackInStockNotificationsAsync(previous);
         }
 
-        toUnpublish = await ReloadAsync(toUnpublish);
-        toDisable = await ReloadAsync(toDisable);
+        toUnpublish = await host.ReloadAsync(toUnpublish);
+        toDisable = await host.ReloadAsync(toDisable);
         Assert.Equal((1, false), (toUnpublish.StockQuantity, toUnpublish.Published));
         Assert.Equal((1, true, true, true), (toDisable.StockQuantity, toDisable.DisableBuyButton, toDisable.DisableWishlistButton, toDisable.Published));
         var history = (await host.AllAsync<StockQuantityHistory>()).ToLookup(h => h.ProductId);
@@ -352,8 +346,8 @@ public class ImportTests(HostFixture host)
 
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
         Assert.Contains("Products updated: 2", report.FullMessage);
-        first = await ReloadAsync(first);
-        second = await ReloadAsync(second);
+        first = await host.ReloadAsync(first);
+        second = await host.ReloadAsync(second);
         Assert.Equal((7, 12.5m, 5, (decimal?)null), (first.StockQuantity, first.OverriddenPrice, second.StockQuantity, second.OverriddenPrice));
         var history = Assert.Single(await host.AllAsync<StockQuantityHistory>(), h => h.ProductId == product.Id);
         Assert.Equal((first.Id, 7, 7), (history.CombinationId ?? 0, history.QuantityAdjustment, history.StockQuantity));
@@ -370,7 +364,7 @@ public class ImportTests(HostFixture host)
         Assert.Equal(ReportLevel.Success, report.ReportLevel);
         Assert.Contains("Rows read: 1", report.FullMessage);
         Assert.Contains("Test mode: products were not updated", report.FullMessage);
-        product = await ReloadAsync(product);
+        product = await host.ReloadAsync(product);
         Assert.Equal((10m, 3), (product.Price, product.StockQuantity));
     }
 
@@ -407,6 +401,6 @@ public class ImportTests(HostFixture host)
         Assert.Contains("Rows read: 3", report.FullMessage);
         Assert.Contains("Row 2: Can not find product with product key xyz, can not parse to integer", report.FullMessage);
         Assert.Contains("Errors: 1, products updated: 1", report.FullMessage);
-        Assert.Equal((5.5m, 10m), ((await ReloadAsync(good)).Price, (await ReloadAsync(badPrice)).Price));
+        Assert.Equal((5.5m, 10m), ((await host.ReloadAsync(good)).Price, (await host.ReloadAsync(badPrice)).Price));
     }
 }

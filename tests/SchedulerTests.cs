@@ -2,7 +2,6 @@ using MelveVo.Plugin.Feed.AutomaticUpdates.Domain;
 using MelveVo.Plugin.Feed.AutomaticUpdates.ImportManager;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Messages;
-using Nop.Core.Domain.ScheduleTasks;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.Tests;
 
@@ -38,14 +37,6 @@ public class SchedulerTests(HostFixture host)
         return (template, product);
     }
 
-    private async Task RunNowAsync()
-    {
-        var task = (await host.AllAsync<ScheduleTask>()).First(t => t.Type == AutomaticUpdatesDefaults.TaskType);
-        (await host.Client.GetAsync($"/Admin/ScheduleTask/RunNow/{task.Id}")).EnsureSuccessStatusCode();
-    }
-
-    private async Task<decimal> PriceAsync(Product product) => (await host.AllAsync<Product>()).Single(p => p.Id == product.Id).Price;
-
     [Fact]
     public async Task RunsTemplatesOfTheCurrentSlotOnceQueuesTheReportEmailAndDeletesOldReports()
     {
@@ -53,7 +44,7 @@ public class SchedulerTests(HostFixture host)
         if (now.Minute % 30 == 29 && now.Second > 50)
             await Task.Delay(TimeSpan.FromSeconds(15));
         now = DateTime.UtcNow;
-        await RunNowAsync();
+        await host.RunScheduleTaskAsync();
 
         var account = (await host.AllAsync<EmailAccount>()).First();
         var (due, dueProduct) = await ScheduledTemplateAsync("SCHED-NOW", now.DayOfWeek, now, account.Id);
@@ -61,10 +52,10 @@ public class SchedulerTests(HostFixture host)
         var oldReport = await host.InsertAsync(new UpdateReport { ImportTemplateId = other.Id, ReportLevel = ReportLevel.Success, CreatedOnUtc = now.AddDays(-20), FullMessage = "old" });
         var recentReport = await host.InsertAsync(new UpdateReport { ImportTemplateId = other.Id, ReportLevel = ReportLevel.Success, CreatedOnUtc = now.AddDays(-2), FullMessage = "recent" });
 
-        await RunNowAsync();
+        await host.RunScheduleTaskAsync();
 
-        Assert.Equal(42.5m, await PriceAsync(dueProduct));
-        Assert.Equal(1m, await PriceAsync(otherProduct));
+        Assert.Equal(42.5m, (await host.ReloadAsync(dueProduct)).Price);
+        Assert.Equal(1m, (await host.ReloadAsync(otherProduct)).Price);
         var reports = await host.AllAsync<UpdateReport>();
         Assert.Single(reports, r => r.ImportTemplateId == due.Id);
         Assert.DoesNotContain(reports, r => r.Id == oldReport.Id);

@@ -7,7 +7,6 @@ using MelveVo.Plugin.Feed.AutomaticUpdates.Helpers;
 using MelveVo.Plugin.Feed.AutomaticUpdates.ImportManager;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Catalog;
-using Nop.Core.Domain.ScheduleTasks;
 using Nop.Data;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.Tests;
@@ -81,12 +80,6 @@ public class SourcesTests
         return folder;
     }
 
-    private async Task RunNowAsync(int id)
-    {
-        var response = await _host.PostFormAsync(EditUrl, ("Id", id.ToString()), ("starttasktemplate", "Run"));
-        response.EnsureSuccessStatusCode();
-    }
-
     private async Task<string> CheckConnectionAsync(int id)
     {
         var response = await _host.PostFormAsync(EditUrl, ("Id", id.ToString()), ("checkftpconnection", "Check"));
@@ -105,10 +98,7 @@ public class SourcesTests
         (await _host.Client.PostAsync(EditUrl, form)).EnsureSuccessStatusCode();
     }
 
-    private async Task<decimal> PriceAsync(Product product) => (await _host.AllAsync<Product>()).Single(p => p.Id == product.Id).Price;
-
-    private async Task<UpdateTemplate> ReloadAsync(UpdateTemplate template) =>
-        (await _host.AllAsync<UpdateTemplate>()).Single(t => t.Id == template.Id);
+    private async Task<decimal> PriceAsync(Product product) => (await _host.ReloadAsync(product)).Price;
 
     private async Task<List<UpdateReport>> ReportsAsync(UpdateTemplate template) =>
         (await _host.AllAsync<UpdateReport>()).Where(r => r.ImportTemplateId == template.Id).OrderBy(r => r.Id).ToList();
@@ -162,7 +152,7 @@ public class SourcesTests
         File.WriteAllBytes(Path.Combine(folder, "stock-1.csv"), Csv((product.Sku, 20m)));
         File.WriteAllBytes(Path.Combine(folder, "other.csv"), Csv((product.Sku, 99m)));
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         Assert.Equal(20m, await PriceAsync(product));
         Assert.False(File.Exists(Path.Combine(folder, "stock-1.csv")));
@@ -180,7 +170,7 @@ public class SourcesTests
         });
         server.Body = Csv((product.Sku, 31m));
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         Assert.Equal(31m, await PriceAsync(product));
     }
@@ -196,7 +186,7 @@ public class SourcesTests
         });
         server.Body = Zip(("prices/part.csv", Csv((product.Sku, 32m))));
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         Assert.Equal(32m, await PriceAsync(product));
         Assert.Equal(ReportLevel.Success, Assert.Single(await ReportsAsync(template)).ReportLevel);
@@ -216,7 +206,7 @@ public class SourcesTests
         var file = Path.Combine(Env("AU_FTP_ROOT"), name + ".csv");
         File.WriteAllBytes(file, Csv((product.Sku, 33m)));
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         Assert.Equal(33m, await PriceAsync(product));
         Assert.False(File.Exists(file));
@@ -237,7 +227,7 @@ public class SourcesTests
         var file = Path.Combine(root, name + ".csv");
         File.WriteAllBytes(file, Csv((product.Sku, 34m)));
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         Assert.Equal(34m, await PriceAsync(product));
         Assert.False(File.Exists(file));
@@ -251,7 +241,7 @@ public class SourcesTests
         await UploadAsync(template.Id, "importfile", "prices.csv", Csv((product.Sku, 35m)));
 
         Assert.Equal(35m, await PriceAsync(product));
-        Assert.Equal(FileSource.UploadFile, (await ReloadAsync(template)).FileSource);
+        Assert.Equal(FileSource.UploadFile, (await _host.ReloadAsync(template)).FileSource);
         Assert.False(File.Exists(Path.Combine(UploadFolder, $"Template_{template.Id}Import.csv")));
     }
 
@@ -289,7 +279,7 @@ public class SourcesTests
         var (_, template) = await ArrangeAsync(t => t.FTPSettingsXML = SftpServer());
 
         Assert.Contains("notification-success", await CheckConnectionAsync(template.Id));
-        template = await ReloadAsync(template);
+        template = await _host.ReloadAsync(template);
         Assert.NotEmpty(parser.GetFTPServerFingerprint(template.FTPSettingsXML));
 
         const string otherFingerprint = "SHA256:AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA";
@@ -302,7 +292,7 @@ public class SourcesTests
 
         Assert.Contains("notification-error", await CheckConnectionAsync(template.Id));
         Assert.Equal(ReportLevel.Error, (await ReportsAsync(template)).Last().ReportLevel);
-        Assert.Equal(otherFingerprint, parser.GetFTPServerFingerprint((await ReloadAsync(template)).FTPSettingsXML));
+        Assert.Equal(otherFingerprint, parser.GetFTPServerFingerprint((await _host.ReloadAsync(template)).FTPSettingsXML));
     }
 
     #endregion
@@ -323,7 +313,7 @@ public class SourcesTests
         var bytes = Csv((product.Sku, 37m));
         File.WriteAllBytes(Path.Combine(folder, "feed.csv"), bytes);
 
-        await RunNowAsync(template.Id);
+        await _host.RunTemplateAsync(template.Id);
 
         var backups = Path.Combine(_host.RootPath, backupFolder[2..]);
         var backup = Assert.Single(Directory.GetFiles(backups));
@@ -337,8 +327,7 @@ public class SourcesTests
         File.WriteAllBytes(otherTemplates, bytes);
         foreach (var file in new[] { backup, otherTemplates })
             File.SetCreationTime(file, DateTime.Now.AddDays(-30));
-        var task = (await _host.AllAsync<ScheduleTask>()).Single(t => t.Type == AutomaticUpdatesDefaults.TaskType);
-        (await _host.Client.GetAsync($"/Admin/ScheduleTask/RunNow/{task.Id}")).EnsureSuccessStatusCode();
+        await _host.RunScheduleTaskAsync();
 
         Assert.False(File.Exists(backup));
         Assert.True(File.Exists(otherTemplates));
