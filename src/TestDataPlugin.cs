@@ -67,7 +67,9 @@ public class TestDataPlugin
         AddDebug($"Register '{storeUrl}': {reply.Message}");
 
         _trialPeriodEnd = reply.TrialPeriodEnd;
-        _status = string.IsNullOrEmpty(serialNumber) ? LicenseStatus.Unregistered : LicenseStatus.BadSerialNumber;
+        _status = Enum.IsDefined(typeof(LicenseStatus), reply.Status ?? string.Empty)
+            ? Enum.Parse<LicenseStatus>(reply.Status)
+            : LicenseStatus.ContactToSupport;
 
         return _status.Value;
     }
@@ -127,9 +129,10 @@ public class TestDataPlugin
         AddDebug($"Renew trial '{storeUrl}': {reply.Message}");
 
         _trialPeriodEnd = reply.TrialPeriodEnd;
-        _errors.Add(reply.Message);
+        if (!reply.Granted)
+            _errors.Add(reply.Message);
 
-        return false;
+        return reply.Granted;
     }
 
     /// <summary>

@@ -4,11 +4,13 @@
 namespace LicenseServerStandIn;
 
 /// <summary>
-/// The licence server's answer: always a refusal
+/// The licence server's answer, with its verdict: always a refusal
 /// </summary>
+/// <param name="Status">Licence status as the server names it (the names of the plugin's LicenseStatus)</param>
+/// <param name="Granted">Whether the server granted what was asked (a trial renewal)</param>
 /// <param name="Message">Why the server refused</param>
 /// <param name="TrialPeriodEnd">Trial end the server reported; null when it reported none</param>
-public record LicenseServerReply(string Message, DateTime? TrialPeriodEnd);
+public record LicenseServerReply(string Status, bool Granted, string Message, DateTime? TrialPeriodEnd);
 
 /// <summary>
 /// Stand-in for the vendor's licence server, always refusing
@@ -20,11 +22,9 @@ public class LicenseServer
     /// </summary>
     public Task<LicenseServerReply> RegisterAsync(string serialNumber, string storeUrl)
     {
-        var message = string.IsNullOrWhiteSpace(serialNumber)
-            ? "The licence server refused: no serial number was sent."
-            : "The licence server refused: the serial number is not known.";
-
-        return Task.FromResult(new LicenseServerReply(message, null));
+        return Task.FromResult(string.IsNullOrWhiteSpace(serialNumber)
+            ? new LicenseServerReply("Unregistered", false, "The licence server refused: no serial number was sent.", null)
+            : new LicenseServerReply("BadSerialNumber", false, "The licence server refused: the serial number is not known.", null));
     }
 
     /// <summary>
@@ -32,6 +32,7 @@ public class LicenseServer
     /// </summary>
     public Task<LicenseServerReply> RenewTrialAsync(string serialNumber, string storeUrl)
     {
-        return Task.FromResult(new LicenseServerReply("The licence server refused to renew the trial period.", null));
+        return Task.FromResult(new LicenseServerReply(string.IsNullOrWhiteSpace(serialNumber) ? "Unregistered" : "BadSerialNumber",
+            false, "The licence server refused to renew the trial period.", null));
     }
 }
