@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 using MelveVo.Plugin.Feed.AutomaticUpdates.Domain;
 using Microsoft.Extensions.DependencyInjection;
@@ -402,5 +403,10 @@ public class ImportTests(HostFixture host)
         Assert.Contains("Row 2: Can not find product with product key xyz, can not parse to integer", report.FullMessage);
         Assert.Contains("Errors: 1, products updated: 1", report.FullMessage);
         Assert.Equal((5.5m, 10m), ((await host.ReloadAsync(good)).Price, (await host.ReloadAsync(badPrice)).Price));
+
+        var lastReport = Regex.Match(await host.Client.GetStringAsync($"/Admin/AutomaticUpdates/Edit/{template.Id}"),
+            "<pre id=\"last-report\">(.*?)</pre>", RegexOptions.Singleline).Groups[1].Value;
+        Assert.Contains("is not a valid number<br />", lastReport);
+        Assert.DoesNotContain("&lt;", lastReport);
     }
 }
