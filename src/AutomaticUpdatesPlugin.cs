@@ -66,6 +66,9 @@ public class AutomaticUpdatesPlugin : BasePlugin, IMiscPlugin
         var task = await scheduleTaskService.GetTaskByTypeAsync(AutomaticUpdatesDefaults.OldTaskType);
         if (task is not null)
             await scheduleTaskService.DeleteTaskAsync(task);
+        task = await scheduleTaskService.GetTaskByTypeAsync(AutomaticUpdatesDefaults.TaskType);
+        if (task is not null)
+            await scheduleTaskService.DeleteTaskAsync(task);
 
         var permissionService = EngineContext.Current.Resolve<IPermissionService>();
         await permissionService.DeletePermissionAsync("Admin area. " + nameof(AutomaticUpdates));

@@ -146,7 +146,7 @@ public class ImportTests(HostFixture host)
         sheet.Cell(2, 2).Value = 19.99;
         sheet.Cell(2, 3).Value = 4;
         sheet.Cell(3, 1).Value = second.Sku;
-        sheet.Cell(3, 2).Value = "8.5";
+        sheet.Cell(3, 2).Value = "1,208.5";
         sheet.Cell(3, 3).Value = 0;
         using var stream = new MemoryStream();
         workbook.SaveAs(stream);
@@ -157,7 +157,7 @@ public class ImportTests(HostFixture host)
         Assert.Contains("Products updated: 2", report.FullMessage);
         first = await host.ReloadAsync(first);
         second = await host.ReloadAsync(second);
-        Assert.Equal((19.99m, 4, 8.5m), (first.Price, first.StockQuantity, second.Price));
+        Assert.Equal((19.99m, 4, 1208.5m), (first.Price, first.StockQuantity, second.Price));
     }
 
     [Fact]

@@ -46,12 +46,17 @@ public class RulesTests(HostFixture host)
         parser.GetFTPSettings(xml, out var protocol, out var hostname, out var port, out var username, out var password, out var passive);
         Assert.Equal(("SFTP", "host.local", "2222", "user", "secret", true), (protocol, hostname, port, username, password, passive));
         Assert.Equal("SHA256:abc", parser.GetFTPServerFingerprint(xml));
+        parser.GetFTPSettings(parser.AddFTPSettings(xml, "FTP", "new.local", "21", "other", "changed", false), out protocol, out hostname, out port, out username, out password, out passive);
+        Assert.Equal(("FTP", "new.local", "21", "other", "changed", false), (protocol, hostname, port, username, password, passive));
         Assert.Equal("", parser.GetFTPServerFingerprint(parser.AddFTPSettings(null, "FTP", "h", "", "", "", false)));
 
         var schedule = parser.AddSheduleSettings(null, ["1", "5"], ["01:00:00 PM", "12:30:00 AM"]);
         parser.GetSheduleSettings(schedule, out var days, out var times);
         Assert.Equal(["1", "5"], days);
         Assert.Equal(["01:00:00 PM", "12:30:00 AM"], times);
+        parser.GetSheduleSettings(parser.AddSheduleSettings(schedule, ["2"], ["06:00:00 AM"]), out days, out times);
+        Assert.Equal(["2"], days);
+        Assert.Equal(["06:00:00 AM"], times);
 
         parser.GetSheduleSettings("not xml", out days, out times);
         Assert.Empty(days);

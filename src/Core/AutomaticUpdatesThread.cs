@@ -476,17 +476,6 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 {
                     await client.PostAsync(importTemplateTaskUrl, data);
                 }
-                catch (HttpRequestException ex)
-                {
-                    if (importTemplateTaskUrl.StartsWith("https://")
-                        && ex.Message.StartsWith("An error occurred while sending the request"))
-                    {
-                        importTemplateTaskUrl = importTemplateTaskUrl.Replace("https://", "http://");
-                        await client.PostAsync(importTemplateTaskUrl, data);
-                        return;
-                    }
-                    throw;
-                }
                 catch { throw; }
             }
             catch (HttpRequestException ex)

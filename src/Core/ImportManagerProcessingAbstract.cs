@@ -602,7 +602,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
         /// <summary>Pattern of a number with "," as thousands separator.</summary>
         private static readonly Regex MillionPlacesSeparator =
-            new(@"^\d{4,}(\,[\d]{1,3})+$", RegexOptions.Compiled);
+            new(@"^\d{1,3}(\,\d{3})+(\.\d+)?$", RegexOptions.Compiled);
 
         protected bool ReadDecimalValue(UpdateTemplate importTemplate, string strvalue, out decimal decimalvalue)
         {

@@ -31,14 +31,14 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Data
 
         private void DropUTableData()
         {
-            if (Schema.Table("MelveVo_AutomaticUpdates_Template").Column("Id").Exists())
-                Delete.Table("MelveVo_AutomaticUpdates_Template");
-
             if (Schema.Table("MelveVo_AutomaticUpdates_Report").Column("Id").Exists())
                 Delete.Table("MelveVo_AutomaticUpdates_Report");
 
             if (Schema.Table("MelveVo_AutomaticUpdates_Column").Column("Id").Exists())
                 Delete.Table("MelveVo_AutomaticUpdates_Column");
+
+            if (Schema.Table("MelveVo_AutomaticUpdates_Template").Column("Id").Exists())
+                Delete.Table("MelveVo_AutomaticUpdates_Template");
         }
 
         private void CreateTable<TEntity>() where TEntity : BaseEntity

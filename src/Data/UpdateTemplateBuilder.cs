@@ -18,7 +18,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Data
             table.WithColumn(nameof(UpdateTemplate.Name)).AsString(100).NotNullable()
             .WithColumn(nameof(UpdateTemplate.ColumnDelimiter)).AsString(3).Nullable()
             .WithColumn(nameof(UpdateTemplate.FieldEnclosure)).AsString(25).Nullable()
-            .WithColumn(nameof(UpdateTemplate.SkipFirstLine)).AsString(1).Nullable()
+            .WithColumn(nameof(UpdateTemplate.SkipFirstLine)).AsBoolean().Nullable()
             .WithColumn(nameof(UpdateTemplate.FileUrl)).AsString(400).Nullable()
             .WithColumn(nameof(UpdateTemplate.FileFolder)).AsString(400).Nullable()
             .WithColumn(nameof(UpdateTemplate.FileMaskFTP)).AsString(100).Nullable()

@@ -1,4 +1,5 @@
 using System.Net.Http;
+using System.Net.Security;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace MelveVo.Plugin.Feed.AutomaticUpdates.Extentions;
@@ -6,7 +7,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Extentions;
 public static class HttpClientBuilderExtensions
 {
     /// <summary>
-    /// Configures the primary http handler to accept any server certificate
+    /// Configures the primary http handler to accept only a valid server certificate
     /// </summary>
     /// <param name="httpClientBuilder">http client builder</param>
     public static void WithIgnoreSSL(this IHttpClientBuilder httpClientBuilder)
@@ -14,7 +15,7 @@ public static class HttpClientBuilderExtensions
         httpClientBuilder.ConfigurePrimaryHttpMessageHandler(_ =>
         {
             var handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = (_, _, _, _) => { return true; };
+            handler.ServerCertificateCustomValidationCallback = (_, _, _, errors) => { return errors == SslPolicyErrors.None; };
             return handler;
         });
     }

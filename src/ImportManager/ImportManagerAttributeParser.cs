@@ -38,27 +38,27 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
             XmlElement rootElem = (XmlElement)doc.SelectSingleNode("FTPInformation");
 
             //protocol (FTP,FTPS,SFTP)
-            XmlElement ftpProtocolElem = doc.CreateElement("FTPProtocol");
+            XmlElement ftpProtocolElem = (XmlElement)rootElem.SelectSingleNode("FTPProtocol") ?? doc.CreateElement("FTPProtocol");
             ftpProtocolElem.InnerText = protocol;
             rootElem.AppendChild(ftpProtocolElem);
             //hostname
-            XmlElement ftpHostnameElem = doc.CreateElement("FTPHostname");
+            XmlElement ftpHostnameElem = (XmlElement)rootElem.SelectSingleNode("FTPHostname") ?? doc.CreateElement("FTPHostname");
             ftpHostnameElem.InnerText = hostname;
             rootElem.AppendChild(ftpHostnameElem);
             //port
-            XmlElement ftpPortElem = doc.CreateElement("FTPPort");
+            XmlElement ftpPortElem = (XmlElement)rootElem.SelectSingleNode("FTPPort") ?? doc.CreateElement("FTPPort");
             ftpPortElem.InnerText = port;
             rootElem.AppendChild(ftpPortElem);
             //username
-            XmlElement ftpUsernameElem = doc.CreateElement("FTPUsername");
+            XmlElement ftpUsernameElem = (XmlElement)rootElem.SelectSingleNode("FTPUsername") ?? doc.CreateElement("FTPUsername");
             ftpUsernameElem.InnerText = username;
             rootElem.AppendChild(ftpUsernameElem);
             //password
-            XmlElement ftpPasswordElem = doc.CreateElement("FTPPassword");
+            XmlElement ftpPasswordElem = (XmlElement)rootElem.SelectSingleNode("FTPPassword") ?? doc.CreateElement("FTPPassword");
             ftpPasswordElem.InnerText = password;
             rootElem.AppendChild(ftpPasswordElem);
             //passive mode (False/True)
-            XmlElement ftpPassiveModeElem = doc.CreateElement("FTPPassiveMode");
+            XmlElement ftpPassiveModeElem = (XmlElement)rootElem.SelectSingleNode("FTPPassiveMode") ?? doc.CreateElement("FTPPassiveMode");
             ftpPassiveModeElem.InnerText = passivemode.ToString();
             rootElem.AppendChild(ftpPassiveModeElem);
 
@@ -224,11 +224,11 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
             XmlElement rootElem = (XmlElement)doc.SelectSingleNode("FestPlanSettings");
 
             //dayweek
-            XmlElement dayweeksElem = doc.CreateElement("FestPlanDayWeeks");
+            XmlElement dayweeksElem = (XmlElement)rootElem.SelectSingleNode("FestPlanDayWeeks") ?? doc.CreateElement("FestPlanDayWeeks");
             dayweeksElem.InnerText = string.Join(";", dayweeks);
             rootElem.AppendChild(dayweeksElem);
             //time
-            XmlElement timesElem = doc.CreateElement("FestPlanTimes");
+            XmlElement timesElem = (XmlElement)rootElem.SelectSingleNode("FestPlanTimes") ?? doc.CreateElement("FestPlanTimes");
             timesElem.InnerText = string.Join(";", times);
             rootElem.AppendChild(timesElem);
 
