@@ -61,15 +61,15 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
         protected Encoding GetEncoding(UpdateTemplate importTemplate)
         {
-            if (importTemplate.EncodingId == 0)
+            if (importTemplate.EncodingId == (int)EncodingAdjustment.Auto)
                 return Encoding.Default;
-            if (importTemplate.EncodingId == 1)
+            if (importTemplate.EncodingId == (int)EncodingAdjustment.UTF8)
                 return Encoding.UTF8;
-            if (importTemplate.EncodingId == 4)
+            if (importTemplate.EncodingId == (int)EncodingAdjustment.Unicode)
                 return Encoding.Unicode;
-            if (importTemplate.EncodingId == 2)
+            if (importTemplate.EncodingId == (int)EncodingAdjustment.Windows1251)
                 return Encoding.GetEncoding(1251);
-            if (importTemplate.EncodingId == 3)
+            if (importTemplate.EncodingId == (int)EncodingAdjustment.ISO88597)
                 return Encoding.GetEncoding(28597);
 
             return Encoding.UTF8;
@@ -179,36 +179,35 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
         protected async Task<IDictionary<int, ColumnMapping>> PrepareColumnMappingsAsync(UpdateTemplate importTemplate, List<string> errors)
         {
-            Dictionary<int, ColumnMapping> dic = [];
+            Dictionary<int, ColumnMapping> columnMappings = [];
 
-            IList<UpdateColumn> colList = await EngineContext.Current
+            IList<UpdateColumn> columns = await EngineContext.Current
                 .Resolve<IAutomaticUpdatesService>()
                 .GetImportColumnsByImportTemplateIdAsync(importTemplate.Id);
 
-            foreach (var columnValue in colList)
+            foreach (var column in columns)
             {
-                if (columnValue.ColumnDestinationId != 0)
+                if (column.ColumnDestinationId != 0)
                 {
-                    int keyValue = columnValue.ColumnDestinationId;
-                    if (!dic.ContainsKey(keyValue) && !string.IsNullOrWhiteSpace(columnValue.ColumnSource))
+                    int destinationId = column.ColumnDestinationId;
+                    if (!columnMappings.ContainsKey(destinationId) && !string.IsNullOrWhiteSpace(column.ColumnSource))
                     {
                         //is read by column name
                         ColumnMapping colMapping = new()
                         {
-                            ColumnDestinationId = columnValue.ColumnDestinationId,
+                            ColumnDestinationId = column.ColumnDestinationId,
                             ColumnSourceId = 0,
-                            ColumnSourceName = columnValue.ColumnSource,
-                            PriceMarkup = columnValue.PriceMarkup
+                            ColumnSourceName = column.ColumnSource,
+                            PriceMarkup = column.PriceMarkup
                         };
                         //read by column #
-                        int ind = 0;
-                        if (int.TryParse(columnValue.ColumnSource, out ind))
+                        if (int.TryParse(column.ColumnSource, out int columnIndex))
                         {
-                            colMapping.ColumnSourceId = ind;
+                            colMapping.ColumnSourceId = columnIndex;
                             colMapping.HasMapping = true;
                         }
 
-                        dic.Add(keyValue, colMapping);
+                        columnMappings.Add(destinationId, colMapping);
                     }
                 }
             }
@@ -218,27 +217,27 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 StringBuilder stringBuilder = new();
 
                 stringBuilder.AppendLine($"ImportTemplate: {importTemplate.Id} ColumnMappings:");
-                foreach (KeyValuePair<int, ColumnMapping> col in dic)
+                foreach (KeyValuePair<int, ColumnMapping> col in columnMappings)
                     stringBuilder.AppendLine($"destID:{col.Key} sourceId:{col.Value.ColumnSourceId} sourceName:'{col.Value.ColumnSourceName}'");
 
                 await LogMessageAsync(stringBuilder.ToString());
             }
 
-            if (!dic.Any())
+            if (!columnMappings.Any())
             {
                 errors.Add($"Required mapping columns in the template: {importTemplate.Name} were not found!");
-                return dic;
+                return columnMappings;
             }
 
-            if (!dic.ContainsKey((int)ProductColumnDestination.Key))
+            if (!columnMappings.ContainsKey((int)ProductColumnDestination.Key))
             {
-                dic.Clear();
+                columnMappings.Clear();
                 if (showDebugInfo)
                     await LogMessageAsync($"Required mapping column 'SKU' in the template: {importTemplate.Name} was not found!");
                 errors.Add($"Required mapping column 'SKU' in the template: {importTemplate.Name} was not found!");
             }
 
-            return dic;
+            return columnMappings;
         }
 
         protected async Task<bool> ValidateFirstRowFromListAsync(UpdateTemplate importTemplate, List<string> rows,
@@ -312,8 +311,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             if (showDebugInfo)
                 await LogMessageAsync($"FTPServiceID: {importTemplate.Id} start ImportItems! fake={fake}");
 
-            IList<string> ftpFileList = await GetFilesAsync(importTemplate, errors);
-            if (!ftpFileList.Any())
+            IList<string> fileList = await GetFilesAsync(importTemplate, errors);
+            if (!fileList.Any())
             {
                 if (showDebugInfo)
                     await LogMessageAsync($"FTPServiceID: {importTemplate.Id} FTP file List is empty fake={fake}");
@@ -330,16 +329,16 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                     StringBuilder stringBuilder = new();
 
                     stringBuilder.AppendLine($"FTPServiceID: {importTemplate.Id} file List: ");
-                    foreach (string file in ftpFileList)
+                    foreach (string file in fileList)
                         stringBuilder.AppendLine($" '{file}'");
 
                     await LogMessageAsync(stringBuilder.ToString());
                 }
 
-                foreach (string file in ftpFileList)
+                foreach (string file in fileList)
                 {
                     string localFileName = GetLocalFileName(importTemplate, file);
-                    errors.Add($"{localFileName}");
+                    errors.Add(localFileName);
 
                     if (showDebugInfo)
                         await LogMessageAsync($"FTPServiceID: {importTemplate.Id} read file '{file}'");
@@ -374,7 +373,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                     if (localFileName.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        INopFileProvider _fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+                        INopFileProvider fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
                         try
                         {
                             int extractedFileCount = 0;
@@ -394,12 +393,12 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                                     errors.Add($"{entry}");
 
-                                    string extractPath = _fileProvider.MapPath("~/App_Data/AutomaticUpdates/Extract");
-                                    if (!_fileProvider.DirectoryExists(extractPath))
-                                        _fileProvider.CreateDirectory(extractPath);
+                                    string extractPath = fileProvider.MapPath("~/App_Data/AutomaticUpdates/Extract");
+                                    if (!fileProvider.DirectoryExists(extractPath))
+                                        fileProvider.CreateDirectory(extractPath);
 
-                                    string curFolder = LocalFileHelper.GetPathInsideFolder(extractPath, entry.FullName);
-                                    if (curFolder is null)
+                                    string extractedFilePath = LocalFileHelper.GetPathInsideFolder(extractPath, entry.FullName);
+                                    if (extractedFilePath is null)
                                     {
                                         errors.Add($"Skip file '{entry.FullName}' because it is placed outside the import folder.");
                                         if (currentReportLevel < ReportLevel.Warning)
@@ -407,19 +406,19 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                                         continue;
                                     }
 
-                                    string directoryPath = _fileProvider.GetDirectoryName(curFolder);
-                                    if (!string.IsNullOrEmpty(directoryPath) && !_fileProvider.DirectoryExists(directoryPath))
-                                        _fileProvider.CreateDirectory(directoryPath);
+                                    string directoryPath = fileProvider.GetDirectoryName(extractedFilePath);
+                                    if (!string.IsNullOrEmpty(directoryPath) && !fileProvider.DirectoryExists(directoryPath))
+                                        fileProvider.CreateDirectory(directoryPath);
 
                                     if (showDebugInfo)
-                                        await LogMessageAsync($"FTPServiceID: {importTemplate.Id} extractPath: {extractPath}, curFolder: '{curFolder}'");
+                                        await LogMessageAsync($"FTPServiceID: {importTemplate.Id} extractPath: {extractPath}, curFolder: '{extractedFilePath}'");
 
-                                    entry.ExtractToFile(curFolder, true);
+                                    entry.ExtractToFile(extractedFilePath, true);
 
-                                    byte[] byteArrayLocal = await _fileProvider.ReadAllBytesAsync(curFolder);
-                                    _fileProvider.DeleteFile(curFolder);
+                                    byte[] entryBytes = await fileProvider.ReadAllBytesAsync(extractedFilePath);
+                                    fileProvider.DeleteFile(extractedFilePath);
 
-                                    if (byteArrayLocal is null || byteArrayLocal.Length == 0)
+                                    if (entryBytes is null || entryBytes.Length == 0)
                                     {
                                         errors.Add($"{entry.FullName} was empty");
 
@@ -430,7 +429,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                                     }
 
                                     extractedFileCount++;
-                                    ReportLevel entryReportLevel = await ImportItemsAsync(importTemplate, byteArrayLocal, entry.FullName, errors, fake);
+                                    ReportLevel entryReportLevel = await ImportItemsAsync(importTemplate, entryBytes, entry.FullName, errors, fake);
                                     if (currentReportLevel < entryReportLevel)
                                         currentReportLevel = entryReportLevel;
                                 }
@@ -601,7 +600,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
         #region Read RowItem
 
         /// <summary>Pattern of a number with "," as thousands separator.</summary>
-        private static readonly Regex MillionPlacesSeparator =
+        private static readonly Regex ThousandsSeparatorPattern =
             new(@"^\d{1,3}(\,\d{3})+(\.\d+)?$", RegexOptions.Compiled);
 
         protected bool ReadDecimalValue(UpdateTemplate importTemplate, string strvalue, out decimal decimalvalue)
@@ -610,7 +609,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
             if (importTemplate.DecimalDelimiter == DecimalDelimiter.Comma)
                 strvalue = strvalue.Replace(",", ".");
-            else if (strvalue.Contains(',') && !MillionPlacesSeparator.IsMatch(strvalue))
+            else if (strvalue.Contains(',') && !ThousandsSeparatorPattern.IsMatch(strvalue))
                 return false;
 
             return decimal.TryParse(strvalue, NumberStyles.Number, CultureInfo.InvariantCulture, out decimalvalue);
@@ -677,11 +676,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
             #region get SKU from row
 
-            string Sku = "";
-            if (rows.Count() > colMappings[(int)ProductColumnDestination.Key].ColumnSourceId)
-                Sku = rows[colMappings[(int)ProductColumnDestination.Key].ColumnSourceId];
+            string sku = "";
+            if (rows.Count > colMappings[(int)ProductColumnDestination.Key].ColumnSourceId)
+                sku = rows[colMappings[(int)ProductColumnDestination.Key].ColumnSourceId];
 
-            if (string.IsNullOrWhiteSpace(Sku))
+            if (string.IsNullOrWhiteSpace(sku))
             {
                 errors.Add($"File {file} line {rowNumber}: SKU is empty!");
                 return null;
@@ -689,11 +688,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
             RowItem rowItem = new()
             {
-                Key = Sku
+                Key = sku
             };
 
             if (showDebugInfo)
-                await LogMessageAsync($"FTPServiceID: {importTemplate.Id} file:'{file}' Sku:'{Sku}' rowNumber:{rowNumber}");
+                await LogMessageAsync($"FTPServiceID: {importTemplate.Id} file:'{file}' Sku:'{sku}' rowNumber:{rowNumber}");
 
             #endregion
 
@@ -841,16 +840,16 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             productValue = await ReadProductValueAsync(importTemplate, rowNumber, rows, colMappings, file, ProductColumnDestination.WarehouseId);
             if (productValue.HasValue)
             {
-                if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int val))
+                if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int warehouseId))
                 {
-                    rowItem.WarehouseId = val;
+                    rowItem.WarehouseId = warehouseId;
 
                     productValue = await ReadProductValueAsync(importTemplate, rowNumber, rows, colMappings, file, ProductColumnDestination.WarehouseReservedQuantity);
                     if (productValue.HasValue)
                     {
-                        if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int val2))
+                        if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int reservedQuantity))
                         {
-                            rowItem.WarehouseReservedQuantity = val2;
+                            rowItem.WarehouseReservedQuantity = reservedQuantity;
                             hasValue = true;
                         }
                         else
@@ -892,8 +891,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 productValue = await ReadProductValueAsync(importTemplate, rowNumber, rows, colMappings, file, ProductColumnDestination.TierPrice_StoreId);
                 if (productValue.HasValue && !string.IsNullOrWhiteSpace(productValue.Value))
                 {
-                    if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int TierPrice_StoreId))
-                        rowItem.TierPrice_StoreId = TierPrice_StoreId;
+                    if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int storeId))
+                        rowItem.TierPrice_StoreId = storeId;
                     else
                         errors.Add($"{productValue.Value!} file:'{file}' rowNumber:{rowNumber} column:'TierPrice_StoreId' is not a valid number");
                 }
@@ -901,8 +900,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 productValue = await ReadProductValueAsync(importTemplate, rowNumber, rows, colMappings, file, ProductColumnDestination.TierPrice_CustomerRoleId);
                 if (productValue.HasValue && !string.IsNullOrWhiteSpace(productValue.Value))
                 {
-                    if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int TierPrice_CustomerRoleId))
-                        rowItem.TierPrice_CustomerRoleId = TierPrice_CustomerRoleId;
+                    if (int.TryParse(productValue.Value, NumberStyles.Number, CultureInfo.InvariantCulture, out int customerRoleId))
+                        rowItem.TierPrice_CustomerRoleId = customerRoleId;
                     else
                         rowItem.TierPrice_CustomerRoleId = (await EngineContext.Current.Resolve<ICustomerService>().GetCustomerRoleBySystemNameAsync(productValue.Value!))?.Id;
 
