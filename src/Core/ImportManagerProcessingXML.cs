@@ -47,7 +47,7 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
         var sb = new StringBuilder();
 
         if (showDebugInfo)
-            sb.AppendLine($"Processing XML import template ID {importTemplate.Id}, file: {file}, bytes: {byteArray.Count()}");
+            sb.AppendLine($"Processing XML import template ID {importTemplate.Id}, file: {file}, bytes: {byteArray.Length}");
 
         var columnMappings = await PrepareColumnMappingsAsync(importTemplate, errors);
         if (columnMappings is null || !columnMappings.Any())
@@ -61,8 +61,8 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
         }
 
         string rowXPath = "";
-        if (columnMappings.ContainsKey(1))
-            rowXPath = columnMappings[1].ColumnSourceName;
+        if (columnMappings.ContainsKey((int)ProductColumnDestination.Key))
+            rowXPath = columnMappings[(int)ProductColumnDestination.Key].ColumnSourceName;
 
         if (string.IsNullOrWhiteSpace(rowXPath))
         {
@@ -95,11 +95,11 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
         rowXPath = rowXPath.Substring(0, rowXPath.LastIndexOf('/'));
         int rowOffset = rowXPath.Length + 1; // slash before rowColumn
 
-        string key = rowXPath.Substring(rowXPath.LastIndexOf('/') + 1);
+        string rowElementName = rowXPath.Substring(rowXPath.LastIndexOf('/') + 1);
         rowXPath = rowXPath.Substring(0, rowXPath.LastIndexOf('/'));
 
         string[] xPath = rowXPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-        sb.AppendLine(CultureInfo.InvariantCulture, $"XML configured row attribute: '{rowAttribute}', row element: {key}");
+        sb.AppendLine(CultureInfo.InvariantCulture, $"XML configured row attribute: '{rowAttribute}', row element: {rowElementName}");
 
         // Convert columns to be relative to the row (convert columns to attributes of row)
         if (!string.IsNullOrWhiteSpace(rowXPath))
@@ -117,7 +117,6 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                 sb.AppendLine(CultureInfo.InvariantCulture, $"XPath: {item.Value.ColumnSourceName}");
         }
 
-        int cnt = 0;
         try
         {
             using var ms = new MemoryStream(byteArray);
@@ -125,27 +124,27 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                 sb.AppendLine("Loading XML import file ...");
 
             using var reader = XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, IgnoreWhitespace = true });
-            var rows = XElement.Load(reader);
+            var rowContainer = XElement.Load(reader);
 
             foreach (var s in xPath)
             {
-                if (rows.Elements(XName.Get(s)).Any())
-                    rows = rows.Element(XName.Get(s));
+                if (rowContainer.Elements(XName.Get(s)).Any())
+                    rowContainer = rowContainer.Element(XName.Get(s));
             }
 
             if (showDebugInfo)
-                sb.AppendLine(CultureInfo.InvariantCulture, $"Row element: {key}. Number of '{key}' rows found: {rows.Elements(XName.Get(key)).Count()}");
+                sb.AppendLine(CultureInfo.InvariantCulture, $"Row element: {rowElementName}. Number of '{rowElementName}' rows found: {rowContainer.Elements(XName.Get(rowElementName)).Count()}");
 
-            int template_row = 0;
-            foreach (var row in rows.Elements(XName.Get(key)))
+            int rowNumber = 0;
+            foreach (var row in rowContainer.Elements(XName.Get(rowElementName)))
             {
-                template_row++;
-                var update = false;
+                rowNumber++;
+                var hasValue = false;
 
                 var rowId = row.Element(XName.Get(rowAttribute));
                 if (rowId is null || string.IsNullOrWhiteSpace(rowId.Value))
                 {
-                    errors.Add(string.Format("File source: '{0}'! Missing key or wrong column mapping at: {1}", file, template_row));
+                    errors.Add(string.Format("File source: '{0}'! Missing key or wrong column mapping at: {1}", file, rowNumber));
                     continue;
                 }
 
@@ -191,52 +190,52 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                                 if (int.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var integerValue))
                                 {
                                     item.Quantity = integerValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to Stock is not integer, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to Stock is not integer, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.Price:
                                 if (ReadDecimalValue(importTemplate, value, out var decimalValue))
                                 {
-                                    var markup = columnMappings[3].PriceMarkup;
+                                    var markup = columnMappings[(int)ProductColumnDestination.Price].PriceMarkup;
                                     if (markup != decimal.Zero)
                                         decimalValue = decimalValue * (100 + markup) / 100;
 
                                     item.Price = decimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to Price is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to Price is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.OldPrice:
                                 if (ReadDecimalValue(importTemplate, value, out var oldPriceDecimalValue))
                                 {
-                                    var markup = columnMappings[15].PriceMarkup;
+                                    var markup = columnMappings[(int)ProductColumnDestination.OldPrice].PriceMarkup;
                                     if (markup != decimal.Zero)
                                         oldPriceDecimalValue = oldPriceDecimalValue * (100 + markup) / 100;
 
                                     item.OldPrice = oldPriceDecimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to OldPrice is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to OldPrice is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.ProductCost:
                                 if (ReadDecimalValue(importTemplate, value, out var productCostDecimalValue))
                                 {
-                                    var markup = columnMappings[16].PriceMarkup;
+                                    var markup = columnMappings[(int)ProductColumnDestination.ProductCost].PriceMarkup;
                                     if (markup != decimal.Zero)
                                         productCostDecimalValue = productCostDecimalValue * (100 + markup) / 100;
 
                                     item.ProductCost = productCostDecimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to ProductCost is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to ProductCost is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.OverriddenPrice:
@@ -244,38 +243,38 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                                 {
                                     item.HasOverriddenPrice = true;
                                     item.OverriddenPrice = overridenPriceDecimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to OverriddenPrice is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to OverriddenPrice is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.BasepriceAmount:
                                 if (ReadDecimalValue(importTemplate, value, out var basePriceAmountDecimalValue))
                                 {
-                                    var markup = columnMappings[18].PriceMarkup;
+                                    var markup = columnMappings[(int)ProductColumnDestination.BasepriceAmount].PriceMarkup;
                                     if (markup != decimal.Zero)
                                         basePriceAmountDecimalValue = basePriceAmountDecimalValue * (100 + markup) / 100;
 
                                     item.BasepriceAmount = basePriceAmountDecimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to BasepriceAmount is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to BasepriceAmount is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             case ProductColumnDestination.BasepriceBaseAmount:
                                 if (ReadDecimalValue(importTemplate, value, out var basePriceBaseAmountDecimalValue))
                                 {
-                                    var markup = columnMappings[19].PriceMarkup;
+                                    var markup = columnMappings[(int)ProductColumnDestination.BasepriceBaseAmount].PriceMarkup;
                                     if (markup != decimal.Zero)
                                         basePriceBaseAmountDecimalValue = basePriceBaseAmountDecimalValue * (100 + markup) / 100;
 
                                     item.BasepriceBaseAmount = basePriceBaseAmountDecimalValue;
-                                    update = true;
+                                    hasValue = true;
                                 }
                                 else
-                                    errors.Add(string.Format("String '{0}' to be converted to BasepriceBaseAmount is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key.ToString()));
+                                    errors.Add(string.Format("String '{0}' to be converted to BasepriceBaseAmount is not decimal, file source: '{1}'! Product: {2}", value, file, item.Key));
                                 break;
 
                             default:
@@ -284,7 +283,7 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
                     }
                 }
 
-                if (update)
+                if (hasValue)
                     updatedItems.Add(item);
             }
         }
@@ -300,7 +299,7 @@ public class ImportManagerProcessingXML : ImportManagerProcessingAbstract, IImpo
 
         if (showDebugInfo)
         {
-            sb.AppendLine(string.Format("XML rows processed: {0}", updatedItems.Count()));
+            sb.AppendLine(string.Format("XML rows processed: {0}", updatedItems.Count));
             await LogMessageAsync(sb.ToString());
         }
         return updatedItems;
