@@ -54,13 +54,13 @@ public class CsvFileReader : StreamReader
     /// </summary>
     private CsvReadState readState;
     /// <summary>
-    /// New Line bool
+    /// A line ended with \r: skip a following \n
     /// </summary>
-    bool newLine1;
+    bool skipNextLineFeed;
     /// <summary>
-    /// New Line bool
+    /// A line ended with \n: skip a following \r
     /// </summary>
-    bool newLine2;
+    bool skipNextCarriageReturn;
 
     /// <summary>
     /// Create and initializes a reader, specifying either to detect the encoding or not 
@@ -125,11 +125,11 @@ public class CsvFileReader : StreamReader
         bufferReadPos = 0;
         endOfStream = false;
         readState = CsvReadState.FieldStart;
-        newLine1 = false;
-        newLine2 = false;
+        skipNextLineFeed = false;
+        skipNextCarriageReturn = false;
     }
 
-    private int findFieldEnd(string text, int start)
+    private int FindFieldEnd(string text, int start)
     {
         
         var enclosureChar = fieldEnclosure[0];
@@ -179,20 +179,20 @@ public class CsvFileReader : StreamReader
             {
                 char currentChar = charBuffer[bufferReadPos++];
 
-                if (newLine1 && currentChar == '\n')
+                if (skipNextLineFeed && currentChar == '\n')
                 {
-                    newLine1 = false;
+                    skipNextLineFeed = false;
                     continue; // skip \r\n
                 }
 
-                if (newLine2 && currentChar == '\r')
+                if (skipNextCarriageReturn && currentChar == '\r')
                 {
-                    newLine2 = false;
+                    skipNextCarriageReturn = false;
                     continue; // skip \n\r
                 }
 
-                newLine1 = false;
-                newLine2 = false;
+                skipNextLineFeed = false;
+                skipNextCarriageReturn = false;
 
                 switch (readState)
                 {
@@ -209,13 +209,13 @@ public class CsvFileReader : StreamReader
                             if (currentChar == '\n')
                             {
                                 //Line end check
-                                newLine2 = true;
+                                skipNextCarriageReturn = true;
                                 return lineBuilder.ToString();
                             }
                             else if (currentChar == '\r')
                             {
                                 //Line end check
-                                newLine1 = true;
+                                skipNextLineFeed = true;
                                 return lineBuilder.ToString();
                             }
                             else
@@ -275,13 +275,13 @@ public class CsvFileReader : StreamReader
             return false;
 
         int pos = 0;
-        int rows = 0;
+        int fieldCount = 0;
         int length = row.LineText.Length;
 
         //Parse all line
         while (pos < length)
         {
-            string valueValue;
+            string fieldValue;
 
             //Check enclosed field
             if (!string.IsNullOrWhiteSpace(fieldEnclosure) && row.LineText[pos] == fieldEnclosure[0])
@@ -289,11 +289,11 @@ public class CsvFileReader : StreamReader
                 pos++;
                 //Get Text and format string
                 int start = pos;
-                pos = findFieldEnd(row.LineText, start);
+                pos = FindFieldEnd(row.LineText, start);
                 if (pos == -1)
                     pos = length;
 
-                valueValue = row.LineText.Substring(start, pos - start).Replace($"{fieldEnclosure[0]}{fieldEnclosure[0]}", fieldEnclosure.Substring(0, 1));
+                fieldValue = row.LineText.Substring(start, pos - start).Replace($"{fieldEnclosure[0]}{fieldEnclosure[0]}", fieldEnclosure.Substring(0, 1));
 
                 pos++;
             }
@@ -307,16 +307,16 @@ public class CsvFileReader : StreamReader
                     pos = length;
 
                 //Get text
-                valueValue = row.LineText.Substring(start, pos - start);
+                fieldValue = row.LineText.Substring(start, pos - start);
             }
 
             // add or update item to current position
-            if (rows < row.Count)
-                row[rows] = valueValue;
+            if (fieldCount < row.Count)
+                row[fieldCount] = fieldValue;
             else
-                row.Add(valueValue);
+                row.Add(fieldValue);
 
-            rows++;
+            fieldCount++;
 
 
             //Test for field terminator
@@ -327,17 +327,17 @@ public class CsvFileReader : StreamReader
         //Last field is empty
         if (row.LineText[length - 1] == fieldDelimiter)
         {
-            if (rows < row.Count)
-                row[rows] = "";
+            if (fieldCount < row.Count)
+                row[fieldCount] = "";
             else
                 row.Add("");
 
-            rows++;
+            fieldCount++;
         }
 
         //Remove other columns
-        while (row.Count > rows)
-            row.RemoveAt(rows);
+        while (row.Count > fieldCount)
+            row.RemoveAt(fieldCount);
 
         return row.Count > 0;
     }
