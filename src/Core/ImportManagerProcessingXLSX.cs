@@ -39,10 +39,10 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             if (importTemplate == null || byteArray == null)
                 return rowItems;
 
-            StringBuilder? debug = new(); // _debugging
+            StringBuilder debug = new(); // _debugging
 
             if(showDebugInfo)
-                debug.AppendLine($"Import feed: #{importTemplate.Id}, {file}, bytes: {byteArray.Count()}"); // _debugging
+                debug.AppendLine($"Import feed: #{importTemplate.Id}, {file}, bytes: {byteArray.Length}"); // _debugging
 
             #region Load Mappings
             var colMappings = await PrepareColumnMappingsAsync(importTemplate, errors);
@@ -54,10 +54,10 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
             try
             {
                 await using var stream = new MemoryStream(byteArray);
-                debug.AppendLine($"Open file"); // _debugging
+                debug.AppendLine("Open file"); // _debugging
                 using var workbook = new XLWorkbook(stream);
                 {
-                    debug.AppendLine($"File read"); // _debugging
+                    debug.AppendLine("File read"); // _debugging
                     var worksheet = workbook.Worksheets.FirstOrDefault();
                     if (worksheet == null)
                         throw new NopException("Uploaded file contains no worksheet");
@@ -73,11 +73,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                         var rows = new List<string>();
                         for (int colNumber = firstColumn; colNumber <= lastColumn; colNumber++)
                         {
-                            var colVal = worksheet.Row(currentRow).Cell(colNumber);
-                            if (colVal != null && colVal.Value.IsNumber)
-                                rows.Add(colVal.Value.GetNumber().ToString(CultureInfo.InvariantCulture));
-                            else if (colVal != null && !colVal.Value.IsBlank)
-                                rows.Add(colVal.Value.ToString());
+                            var cell = worksheet.Row(currentRow).Cell(colNumber);
+                            if (cell != null && cell.Value.IsNumber)
+                                rows.Add(cell.Value.GetNumber().ToString(CultureInfo.InvariantCulture));
+                            else if (cell != null && !cell.Value.IsBlank)
+                                rows.Add(cell.Value.ToString());
                             else
                                 rows.Add("");
                         }

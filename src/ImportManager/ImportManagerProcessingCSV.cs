@@ -36,7 +36,7 @@ public class ImportManagerProcessingCSV : ImportManagerProcessingAbstract, IImpo
      
             if (showDebugInfo)
             {
-                await LogMessageAsync($"{debug.ToString()}");
+                await LogMessageAsync(debug.ToString());
             }
             return rowItems; //no column mapping defined
         }
@@ -46,7 +46,7 @@ public class ImportManagerProcessingCSV : ImportManagerProcessingAbstract, IImpo
 
             using var stream = new System.IO.MemoryStream(byteArray);
 
-            debug.AppendLine($"CreatReadRowItemsAsync CSV > CsvFileReader reader...");
+            debug.AppendLine("CreatReadRowItemsAsync CSV > CsvFileReader reader...");
 
             string separator = importTemplate.ColumnDelimiter;
             string enclosure = importTemplate.FieldEnclosure;
@@ -74,7 +74,7 @@ public class ImportManagerProcessingCSV : ImportManagerProcessingAbstract, IImpo
                             if (showDebugInfo)
                             {
                                 debug.AppendLine($"CreatReadRowItemsAsync CSV > ValidateFirstRowFromListAsync errors= { string.Join(separator, errors)}");
-                                await LogMessageAsync($"{debug.ToString()}");
+                                await LogMessageAsync(debug.ToString());
                             }
 
                             return rowItems;
@@ -108,7 +108,7 @@ public class ImportManagerProcessingCSV : ImportManagerProcessingAbstract, IImpo
 
         if (showDebugInfo)
         {
-            await LogMessageAsync($"{debug.ToString()}");
+            await LogMessageAsync(debug.ToString());
         }
 
         return rowItems;
