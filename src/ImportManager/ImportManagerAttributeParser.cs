@@ -86,46 +86,46 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
 
         try
         {
-            var _xmlDoc = new XmlDocument();
-            _xmlDoc.LoadXml(attributes);
+            var xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(attributes);
 
-            XmlElement policyElemProtocol = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPProtocol");
-            XmlElement policyElemHostname = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPHostname");
-            XmlElement policyElemPort = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPort");
-            XmlElement policyElemUsername = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPUsername");
-            XmlElement policyElemPassword = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPassword");
-            XmlElement policyElemPassiveMode = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPPassiveMode");
+            XmlElement ftpProtocolElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPProtocol");
+            XmlElement ftpHostnameElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPHostname");
+            XmlElement ftpPortElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPPort");
+            XmlElement ftpUsernameElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPUsername");
+            XmlElement ftpPasswordElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPPassword");
+            XmlElement ftpPassiveModeElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPPassiveMode");
 
 
-            if (policyElemProtocol != null)
+            if (ftpProtocolElem != null)
             {
-                protocol = policyElemProtocol.InnerText;
+                protocol = ftpProtocolElem.InnerText;
             }
 
-            if (policyElemHostname != null)
+            if (ftpHostnameElem != null)
             {
-                hostname = policyElemHostname.InnerText;
+                hostname = ftpHostnameElem.InnerText;
             }
 
-            if (policyElemPort != null)
+            if (ftpPortElem != null)
             {
-                port = policyElemPort.InnerText;
+                port = ftpPortElem.InnerText;
             }
 
-            if (policyElemUsername != null)
+            if (ftpUsernameElem != null)
             {
-                username = policyElemUsername.InnerText;
+                username = ftpUsernameElem.InnerText;
             }
 
-            if (policyElemPassword != null)
+            if (ftpPasswordElem != null)
             {
-                password = policyElemPassword.InnerText;
+                password = ftpPasswordElem.InnerText;
             }
 
 
-            if (policyElemPassiveMode != null)
+            if (ftpPassiveModeElem != null)
             {
-                if (!bool.TryParse(policyElemPassiveMode.InnerText, out passivemode))
+                if (!bool.TryParse(ftpPassiveModeElem.InnerText, out passivemode))
                     passivemode = false;
             }
 
@@ -142,12 +142,12 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
 
         try
         {
-            var _xmlDoc = new XmlDocument();
-            _xmlDoc.LoadXml(attributes);
-            XmlElement policyElemFingerprint = (XmlElement)_xmlDoc.SelectSingleNode("FTPInformation/FTPServerFingerprint");
-            if (policyElemFingerprint != null)
+            var xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(attributes);
+            XmlElement servFingerprintElem = (XmlElement)xmlDoc.SelectSingleNode("FTPInformation/FTPServerFingerprint");
+            if (servFingerprintElem != null)
             {
-                return policyElemFingerprint.InnerText;
+                return servFingerprintElem.InnerText;
             }
 
         }
@@ -252,21 +252,21 @@ public class ImportManagerAttributeParser : IImportManagerAttributeParser
 
         try
         {
-            var _xmlDoc = new XmlDocument();
-            _xmlDoc.LoadXml(attributes);
+            var xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(attributes);
 
-            XmlElement policyElemDayWeeks = (XmlElement)_xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanDayWeeks");
-            XmlElement policyElemTimes = (XmlElement)_xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanTimes");
+            XmlElement dayweeksElem = (XmlElement)xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanDayWeeks");
+            XmlElement timesElem = (XmlElement)xmlDoc.SelectSingleNode("FestPlanSettings/FestPlanTimes");
 
 
-            if ((policyElemDayWeeks != null) && !string.IsNullOrWhiteSpace(policyElemDayWeeks.InnerText))
+            if ((dayweeksElem != null) && !string.IsNullOrWhiteSpace(dayweeksElem.InnerText))
             {
-                dayweeks = policyElemDayWeeks.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                dayweeks = dayweeksElem.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             }
 
-            if ((policyElemTimes != null) && !string.IsNullOrWhiteSpace(policyElemTimes.InnerText))
+            if ((timesElem != null) && !string.IsNullOrWhiteSpace(timesElem.InnerText))
             {
-                times = policyElemTimes.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                times = timesElem.InnerText.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             }
 
         }
