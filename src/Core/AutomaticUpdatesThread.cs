@@ -101,15 +101,15 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 await LogAsync($"BEGIN ExecuteImportTemplateAsync {importTemplate.Id} - {importTemplate.Name}");
             }
 
-            var test = new ImportTemplateTask
+            var templateTask = new ImportTemplateTask
             {
                 IsRunning = true,
                 StartTimeUtc = DateTime.UtcNow
             };
 
-            templateTasks.AddOrUpdate(importTemplate.Id, test, (key, oldValue) =>
+            templateTasks.AddOrUpdate(importTemplate.Id, templateTask, (key, oldValue) =>
             {
-                return test;
+                return templateTask;
             });
 
             try
@@ -136,8 +136,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 }
             }
             finally { 
-                test.EndTimeUtc = DateTime.UtcNow;
-                templateTasks.TryRemove(importTemplate.Id, out ImportTemplateTask? value);
+                templateTask.EndTimeUtc = DateTime.UtcNow;
+                templateTasks.TryRemove(importTemplate.Id, out _);
             }
         }
 
@@ -201,22 +201,22 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
 
                 List<UpdateTemplate> templatesToLoad = new List<UpdateTemplate>();
 
-                var feedManagerService = EngineContext.Current.Resolve<IAutomaticUpdatesService>();
+                var automaticUpdatesService = EngineContext.Current.Resolve<IAutomaticUpdatesService>();
 
                 var cache = EngineContext.Current.Resolve<IStaticCacheManager>();
                 var cacheKey = cache.PrepareKeyForDefaultCache(ModelCacheEventConsumer.AutomaticUpdatesAll_CacheKey);
 
                 var importTemplates = await cache.GetAsync(cacheKey, async () =>
                 {
-                    var imt = new List<UpdateTemplateCached>();
-                    var templates = await feedManagerService.GetAllImportTemplatesAsync();
+                    var cachedTemplates = new List<UpdateTemplateCached>();
+                    var templates = await automaticUpdatesService.GetAllImportTemplatesAsync();
 
                     foreach(var item in templates)
                     {
-                        imt.Add(new UpdateTemplateCached { Id = item.Id, EnableBackUp = item.EnableBackUp, BackupFolder = item.BackupFolder, EnableScheduler = item.EnableScheduler, SheduleSettingsXML = item.SheduleSettingsXML});
+                        cachedTemplates.Add(new UpdateTemplateCached { Id = item.Id, EnableBackUp = item.EnableBackUp, BackupFolder = item.BackupFolder, EnableScheduler = item.EnableScheduler, SheduleSettingsXML = item.SheduleSettingsXML});
                     }
 
-                    return imt;
+                    return cachedTemplates;
                 });
 
                 foreach (var importTemplate in importTemplates)
@@ -238,11 +238,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                         {
                             if (await ShouldScheduleAsync(importTemplate))
                             {
-                                var data = await feedManagerService.GetImportTemplateByIdAsync(importTemplate.Id);
-                                if (data != null)
+                                var template = await automaticUpdatesService.GetImportTemplateByIdAsync(importTemplate.Id);
+                                if (template != null)
                                 {
-                                    templatesToLoad.Add(data);
-                                    sb.AppendLine($"Add task to running: {data.Id} - {data.Name}");
+                                    templatesToLoad.Add(template);
+                                    sb.AppendLine($"Add task to running: {template.Id} - {template.Name}");
                                 }
                             }
                             else
@@ -263,31 +263,31 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                     await LogAsync($"{sb.ToString()}{Environment.NewLine}END");
                 }
 
-                foreach(var i in templatesToLoad)
+                foreach(var template in templatesToLoad)
                 {
                     try
                     {
-                        if (IsRunning(i))
+                        if (IsRunning(template))
                         {
-                            await LogAsync($"Skip work (alreeady running): {i.Id}");
+                            await LogAsync($"Skip work (alreeady running): {template.Id}");
                             continue;
                         }
 
                         var currentDate = DateTime.UtcNow;
 
-                        await RunAsync(i, false);
+                        await RunAsync(template, false);
 
 
-                        if (i.EmailAccountId > 0)
+                        if (template.EmailAccountId > 0)
                         {
                             var queuedEmailService = EngineContext.Current.Resolve<IQueuedEmailService>();
                             var emailAccountService = EngineContext.Current.Resolve<IEmailAccountService>();
                             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
-                            var emailAccount = await emailAccountService.GetEmailAccountByIdAsync(i.EmailAccountId);
+                            var emailAccount = await emailAccountService.GetEmailAccountByIdAsync(template.EmailAccountId);
 
                             if (emailAccount != null)
                             {
-                                var currentReports = await feedManagerService.GetAllImportReportsAsync(createdFromUtc: currentDate, importTemplateId:i.Id);
+                                var currentReports = await automaticUpdatesService.GetAllImportReportsAsync(createdFromUtc: currentDate, importTemplateId:template.Id);
 
                                 var firstReport = currentReports.FirstOrDefault();
 
@@ -304,7 +304,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                                         Subject = await localizationService.GetResourceAsync("MelveVo.Feed.AutomaticUpdates.Task.Clean.Subject"),
                                         Body = ReportHtmlHelper.Sanitize(firstReport.FullMessage),
                                         CreatedOnUtc = DateTime.UtcNow,
-                                        EmailAccountId = i.EmailAccountId,
+                                        EmailAccountId = template.EmailAccountId,
                                         DontSendBeforeDateUtc = null
                                     };
 
@@ -321,13 +321,13 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 {
                     try
                     {
-                        var reports = await feedManagerService.GetAllImportReportsAsync(createdToUtc: DateTime.UtcNow.AddDays(-settings.DeleteLogAfterDays), pageSize: int.MaxValue);
+                        var reports = await automaticUpdatesService.GetAllImportReportsAsync(createdToUtc: DateTime.UtcNow.AddDays(-settings.DeleteLogAfterDays), pageSize: int.MaxValue);
                         if (reports.Any())
                         {
-                            await feedManagerService.DeleteImportReportsAsync(reports);
+                            await automaticUpdatesService.DeleteImportReportsAsync(reports);
                         }
                     }
-                    catch(Exception ex) { throw; }
+                    catch { throw; }
                 }
                 #endregion
             }
@@ -381,13 +381,11 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                         continue;
                     }
 
-                    int hour = 0;
-                    int min = 0;
                     if (!DateTime.TryParse(h, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var time))
                     {
                         continue;
                     }
-                    (hour, min) = (time.Hour, time.Minute);
+                    var (hour, min) = (time.Hour, time.Minute);
                     
                     if (showDebugInfo)
                     {
