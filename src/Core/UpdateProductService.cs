@@ -334,7 +334,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                     continue;
 
                 var importStockQuantity = false;
-                var hasUpdateWarehouseInventory = false;
+                var importOverriddenPrice = false;
 
                 var prevTotalStockQuantity = combination.StockQuantity;
 
@@ -347,10 +347,10 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
                 if (row.HasOverriddenPrice && combination.OverriddenPrice != row.OverriddenPrice)
                 {
                     combination.OverriddenPrice = row.OverriddenPrice;
-                    hasUpdateWarehouseInventory = true;
+                    importOverriddenPrice = true;
                 }
 
-                if (importStockQuantity || hasUpdateWarehouseInventory)
+                if (importStockQuantity || importOverriddenPrice)
                 {
                     await _productAttributeService.UpdateProductAttributeCombinationAsync(combination);
                     isImported = true;
@@ -379,7 +379,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Core
         /// <param name="importTemplate">Import template</param>
         /// <param name="productKey">Product key</param>
         /// <returns>Task with entity</returns>
-        private async Task<(Product product, string MessageErrorType)> FindEntityAsync(UpdateTemplate importTemplate, string productKey)
+        private async Task<(Product product, string errorMessage)> FindEntityAsync(UpdateTemplate importTemplate, string productKey)
         {
             var foundProducts = new List<Product>();
             var messageError = string.Empty;
