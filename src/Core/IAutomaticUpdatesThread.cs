@@ -11,7 +11,7 @@ public partial interface IAutomaticUpdatesThread
     /// Import  template
     /// </summary>
     /// <param name="importTemplate">Import template</param>
-    /// <param name="fake">Fake uploadUpdate</param>
+    /// <param name="fake">Fake import</param>
     /// <returns>Task</returns>
     Task ImportImportTemplateAsync(UpdateTemplate importTemplate, bool fake = false);
 
@@ -32,7 +32,7 @@ public partial interface IAutomaticUpdatesThread
     /// Create job for the import thread
     /// </summary>
     /// <param name="importTemplate">Import template</param>
-    /// <param name="fake">Fake uploadUpdate</param>
+    /// <param name="fake">Fake import</param>
     /// <returns>Task</returns>
     Task RunAsync(UpdateTemplate importTemplate, bool fake = false);
 }

@@ -10,7 +10,7 @@ public partial interface IUpdateProductService
     /// <summary>
     /// Import product
     /// </summary>
-    /// <param name="importTemplate">Import uploadUpdate</param>
+    /// <param name="importTemplate">Import template</param>
     /// <param name="row">Row</param>
     /// <returns>Result</returns>
     Task<(bool IsImported, string ErrorMessage)> ImportEntityAsync(UpdateTemplate importTemplate, RowItem row);

@@ -9,37 +9,37 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories;
 public partial interface IAutomaticUpdatesFactory
 {
     /// <summary>
-    /// Prepare update uploadUpdate product search model
+    /// Prepare update template product search model
     /// </summary>
     /// <param name="searchModel">Search model</param>
     /// <returns>Update profile search model</returns>
     Task<UpdateTemplateSearchModel> PrepareUpdateTemplateSearchModelAsync(UpdateTemplateSearchModel searchModel);
 
     /// <summary>
-    /// Prepare paged update uploadUpdate list model
+    /// Prepare paged update template list model
     /// </summary>
     /// <param name="searchModel">Search model</param>
-    /// <returns>Update uploadUpdate profile list model</returns>
+    /// <returns>Update template profile list model</returns>
     Task<UpdateTemplateListModel> PrepareUpdateTemplateListModelAsync(UpdateTemplateSearchModel searchModel);
 
     /// <summary>
-    /// Prepare update uploadUpdate model
+    /// Prepare update template model
     /// </summary>
     /// <param name="model">Model</param>
-    /// <param name="importTemplate">Import uploadUpdate, null for create mode</param>
+    /// <param name="importTemplate">Import template, null for create mode</param>
     /// <param name="excludeProperties">Whether to exclude populating some of properties to model</param>
     /// <returns>Export provider model</returns>
     Task<UpdateTemplateModel> PrepareUpdateTemplateModelAsync(UpdateTemplateModel model, UpdateTemplate importTemplate, bool excludeProperties = false);
 
     /// <summary>
-    /// Prepare update uploadUpdate history list model
+    /// Prepare update template history list model
     /// </summary>
     /// <param name="searchModel">Search model</param>
     /// <returns>Update report list model</returns>
     Task<UpdateReportListModel> PrepareUpdateReportListModelAsync(UpdateReportSearchModel searchModel);
 
     /// <summary>
-    /// Prepare update uploadUpdate column list model
+    /// Prepare update template column list model
     /// </summary>
     /// <param name="searchModel">Search model</param>
     /// <returns>Update column list model</returns>

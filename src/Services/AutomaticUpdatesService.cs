@@ -11,22 +11,22 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Services;
 public class AutomaticUpdatesService : IAutomaticUpdatesService
 {
     #region Fields
-    private readonly IRepository<UpdateTemplate> _importTemplateMaprepository;
-    private readonly IRepository<UpdateReport> _importReportMaprepository;
-    private readonly IRepository<UpdateColumn> _importColumnMaprepository;
+    private readonly IRepository<UpdateTemplate> _importTemplateRepository;
+    private readonly IRepository<UpdateReport> _importReportRepository;
+    private readonly IRepository<UpdateColumn> _importColumnRepository;
     private readonly INopDataProvider _dataProvider;
     #endregion
 
     #region Ctor
     public AutomaticUpdatesService(
-        IRepository<UpdateTemplate> importTemplateMaprepository,
-        IRepository<UpdateReport> importReportMaprepository,
-        IRepository<UpdateColumn> importColumnMaprepository,
+        IRepository<UpdateTemplate> importTemplateRepository,
+        IRepository<UpdateReport> importReportRepository,
+        IRepository<UpdateColumn> importColumnRepository,
         INopDataProvider dataProvider)
     {
-        _importTemplateMaprepository = importTemplateMaprepository;
-        _importReportMaprepository = importReportMaprepository;
-        _importColumnMaprepository = importColumnMaprepository;
+        _importTemplateRepository = importTemplateRepository;
+        _importReportRepository = importReportRepository;
+        _importColumnRepository = importColumnRepository;
         _dataProvider = dataProvider;
     }
     #endregion
@@ -36,7 +36,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
     #region Import template
     public virtual async Task<IPagedList<UpdateTemplate>> GetAllImportTemplatesAsync(int? importFileTypeId = null, int pageIndex = 0, int pageSize = int.MaxValue - 1)
     {
-        return await _importTemplateMaprepository.GetAllPagedAsync(query =>
+        return await _importTemplateRepository.GetAllPagedAsync(query =>
         {
             if (importFileTypeId != null && importFileTypeId > 0)
                 query = query.Where(i => i.ImportFileTypeId == importFileTypeId.Value);
@@ -52,7 +52,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importTemplate == null)
             throw new ArgumentNullException(nameof(importTemplate));
 
-        await _importTemplateMaprepository.InsertAsync(importTemplate);
+        await _importTemplateRepository.InsertAsync(importTemplate);
     }
 
     public virtual async Task<UpdateTemplate> GetImportTemplateByIdAsync(int importTemplateId)
@@ -60,7 +60,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importTemplateId == 0)
             return null;
 
-        return await _importTemplateMaprepository.GetByIdAsync(importTemplateId, cache => default, includeDeleted: false);
+        return await _importTemplateRepository.GetByIdAsync(importTemplateId, cache => default, includeDeleted: false);
     }
 
     public virtual async Task UpdateImportTemplateAsync(UpdateTemplate importTemplate)
@@ -68,7 +68,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importTemplate == null)
             throw new ArgumentNullException(nameof(importTemplate));
 
-        await _importTemplateMaprepository.UpdateAsync(importTemplate);
+        await _importTemplateRepository.UpdateAsync(importTemplate);
     }
 
     public virtual async Task DeleteImportTemplateAsync(UpdateTemplate importTemplate)
@@ -76,20 +76,20 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importTemplate == null)
             throw new ArgumentNullException(nameof(importTemplate));
 
-        await _importTemplateMaprepository.DeleteAsync(importTemplate);
+        await _importTemplateRepository.DeleteAsync(importTemplate);
     }
     #endregion
     #region Import report
-    public virtual async Task<IPagedList<UpdateReport>> GetAllImportReportsAsync(DateTime? fromUtc = null, DateTime? toUtc = null, ReportLevel? reportLevel = null, int importTemplatetId = 0,
+    public virtual async Task<IPagedList<UpdateReport>> GetAllImportReportsAsync(DateTime? createdFromUtc = null, DateTime? createdToUtc = null, ReportLevel? reportLevel = null, int importTemplateId = 0,
         int pageIndex = 0, int pageSize = int.MaxValue - 1)
     {
-        return await _importReportMaprepository.GetAllPagedAsync(query =>
+        return await _importReportRepository.GetAllPagedAsync(query =>
         {
-            if (fromUtc.HasValue)
-                query = query.Where(cr => fromUtc.Value <= cr.CreatedOnUtc);
+            if (createdFromUtc.HasValue)
+                query = query.Where(cr => createdFromUtc.Value <= cr.CreatedOnUtc);
 
-            if (toUtc.HasValue)
-                query = query.Where(cr => toUtc.Value >= cr.CreatedOnUtc);
+            if (createdToUtc.HasValue)
+                query = query.Where(cr => createdToUtc.Value >= cr.CreatedOnUtc);
 
             if (reportLevel != null)
             {
@@ -97,8 +97,8 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
                 query = query.Where(cr => reportLevelId == cr.ReportLevelId);
             }
 
-            if (importTemplatetId > 0)
-                query = query.Where(cr => cr.ImportTemplateId == importTemplatetId);
+            if (importTemplateId > 0)
+                query = query.Where(cr => cr.ImportTemplateId == importTemplateId);
 
             query = query.OrderByDescending(cr => cr.CreatedOnUtc);
 
@@ -111,12 +111,12 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importReportId == 0)
             return null;
 
-        return await _importReportMaprepository.GetByIdAsync(importReportId);
+        return await _importReportRepository.GetByIdAsync(importReportId);
     }
 
     public virtual async Task<IList<UpdateReport>> GetImportReportByIdsAsync(int[] importReportIds)
     {
-        return await _importReportMaprepository.GetByIdsAsync(importReportIds, includeDeleted: false);
+        return await _importReportRepository.GetByIdsAsync(importReportIds, includeDeleted: false);
     }
 
     public virtual async Task DeleteImportReportAsync(UpdateReport importReport)
@@ -124,7 +124,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importReport == null)
             throw new ArgumentNullException(nameof(importReport));
 
-        await _importReportMaprepository.DeleteAsync(importReport);
+        await _importReportRepository.DeleteAsync(importReport);
     }
 
     public virtual async Task DeleteImportReportsAsync(IList<UpdateReport> importReports)
@@ -132,7 +132,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importReports == null)
             throw new ArgumentNullException(nameof(importReports));
 
-        await _importReportMaprepository.DeleteAsync(importReports);
+        await _importReportRepository.DeleteAsync(importReports);
     }
 
     public virtual async Task InsertImportReportAsync(UpdateReport importReport)
@@ -140,7 +140,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importReport == null)
             throw new ArgumentNullException(nameof(importReport));
 
-        await _importReportMaprepository.InsertAsync(importReport);
+        await _importReportRepository.InsertAsync(importReport);
     }
 
     public virtual async Task UpdateImportReportAsync(UpdateReport importReport)
@@ -148,25 +148,24 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importReport == null)
             throw new ArgumentNullException(nameof(importReport));
 
-        await _importReportMaprepository.UpdateAsync(importReport);
+        await _importReportRepository.UpdateAsync(importReport);
     }
 
     public virtual async Task ClearImportReportsAsync()
     {
-        await _importReportMaprepository.TruncateAsync(true);
+        await _importReportRepository.TruncateAsync(true);
     }
     #endregion
     #region Import column
 
-    public virtual async Task<IList<UpdateColumn>> GetImportColumnsByImportTemplateIdAsync(int importTemplatetId = 0)
+    public virtual async Task<IList<UpdateColumn>> GetImportColumnsByImportTemplateIdAsync(int importTemplateId = 0)
     {
-        var query = _importColumnMaprepository.Table;
-        if (importTemplatetId > 0)
-            query = query.Where(cr => cr.ImportTemplateId == importTemplatetId);
+        var query = _importColumnRepository.Table;
+        if (importTemplateId > 0)
+            query = query.Where(cr => cr.ImportTemplateId == importTemplateId);
 
         query = query.OrderBy(cr => cr.Id);
-        var result = await query.ToListAsync();
-        return result;
+        return await query.ToListAsync();
     }
 
     public virtual async Task<UpdateColumn> GetImportColumnByIdAsync(int importColumnId)
@@ -174,7 +173,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importColumnId == 0)
             return null;
 
-        return await _importColumnMaprepository.GetByIdAsync(importColumnId);
+        return await _importColumnRepository.GetByIdAsync(importColumnId);
     }
 
     public virtual async Task DeleteImportColumnAsync(UpdateColumn importColumn)
@@ -182,7 +181,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importColumn == null)
             throw new ArgumentNullException(nameof(importColumn));
 
-        await _importColumnMaprepository.DeleteAsync(importColumn);
+        await _importColumnRepository.DeleteAsync(importColumn);
     }
 
     public virtual async Task InsertImportColumnAsync(UpdateColumn importColumn)
@@ -190,7 +189,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importColumn == null)
             throw new ArgumentNullException(nameof(importColumn));
 
-        await _importColumnMaprepository.InsertAsync(importColumn);
+        await _importColumnRepository.InsertAsync(importColumn);
     }
 
     public virtual async Task UpdateImportColumnAsync(UpdateColumn importColumn)
@@ -198,7 +197,7 @@ public class AutomaticUpdatesService : IAutomaticUpdatesService
         if (importColumn == null)
             throw new ArgumentNullException(nameof(importColumn));
 
-        await _importColumnMaprepository.UpdateAsync(importColumn);
+        await _importColumnRepository.UpdateAsync(importColumn);
     }
     #endregion
 

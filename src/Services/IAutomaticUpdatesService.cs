@@ -9,7 +9,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Services;
 public partial interface IAutomaticUpdatesService
 {
     /// <summary>
-    /// Get all import uploadUpdate
+    /// Get all import template
     /// </summary>
     /// <param name="importFileTypeId">Export provider type identifier</param>
     /// <param name="pageIndex">Page index</param>
@@ -18,30 +18,30 @@ public partial interface IAutomaticUpdatesService
     Task<IPagedList<UpdateTemplate>> GetAllImportTemplatesAsync(int? importFileTypeId = null, int pageIndex = 0, int pageSize = int.MaxValue - 1);
 
     /// <summary>
-    /// Insert import uploadUpdate
+    /// Insert import template
     /// </summary>
-    /// <param name="importTemplate">Import uploadUpdate</param>
+    /// <param name="importTemplate">Import template</param>
     /// <returns>Task</returns>
     Task InsertImportTemplateAsync(UpdateTemplate importTemplate);
 
     /// <summary>
-    /// Gets an import uploadUpdate by identifier
+    /// Gets an import template by identifier
     /// </summary>
     /// <param name="importTemplateId">Import Template identifier</param>
-    /// <returns>Import uploadUpdate</returns>
+    /// <returns>Import template</returns>
     Task<UpdateTemplate> GetImportTemplateByIdAsync(int importTemplateId);
 
     /// <summary>
-    /// Update import uploadUpdate
+    /// Update import template
     /// </summary>
-    /// <param name="importTemplate">Import uploadUpdate</param>
+    /// <param name="importTemplate">Import template</param>
     /// <returns>Task</returns>
     Task UpdateImportTemplateAsync(UpdateTemplate importTemplate);
 
     /// <summary>
-    /// Delete import uploadUpdate
+    /// Delete import template
     /// </summary>
-    /// <param name="importTemplate">Import uploadUpdate</param>
+    /// <param name="importTemplate">Import template</param>
     /// <returns>Task</returns>
     Task DeleteImportTemplateAsync(UpdateTemplate importTemplate);
 
@@ -51,7 +51,7 @@ public partial interface IAutomaticUpdatesService
     /// <param name="createdFromUtc">Log item creation from; null to load all records</param>
     /// <param name="createdToUtc">Log item creation to; null to load all records</param>
     /// <param name="reportLevel">Report level id; value if it equals null, else success level</param>
-    /// <param name="importTemplateId">Import uploadUpdate</param>
+    /// <param name="importTemplateId">Import template</param>
     /// <param name="pageIndex">Page index</param>
     /// <param name="pageSize">Page size</param>
     /// <returns>Import history</returns>
@@ -108,9 +108,9 @@ public partial interface IAutomaticUpdatesService
     /// <summary>
     /// Gets all import columns
     /// </summary>
-    /// <param name="importTemplatetId">Import uploadUpdate identifier</param>
+    /// <param name="importTemplateId">Import template identifier</param>
     /// <returns>Import columns</returns>
-    Task<IList<UpdateColumn>> GetImportColumnsByImportTemplateIdAsync(int importTemplatetId = 0);
+    Task<IList<UpdateColumn>> GetImportColumnsByImportTemplateIdAsync(int importTemplateId = 0);
 
     /// <summary>
     /// Gets an import column by identifier
