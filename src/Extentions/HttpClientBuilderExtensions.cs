@@ -10,7 +10,7 @@ public static class HttpClientBuilderExtensions
     /// Configures the primary http handler to accept only a valid server certificate
     /// </summary>
     /// <param name="httpClientBuilder">http client builder</param>
-    public static void WithIgnoreSSL(this IHttpClientBuilder httpClientBuilder)
+    public static void WithValidatedSSL(this IHttpClientBuilder httpClientBuilder)
     {
         httpClientBuilder.ConfigurePrimaryHttpMessageHandler(_ =>
         {

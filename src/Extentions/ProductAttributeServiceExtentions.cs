@@ -10,26 +10,26 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Extentions;
 
 public static class ProductAttributeServiceExtentions
 {
-    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByProductIdAsync(this IProductAttributeService productService, string productId)
+    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByProductIdAsync(this IProductAttributeService productAttributeService, string productId)
     {
-        var query = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
+        var repository = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
 
         if (!int.TryParse(productId, out var id))
             return new List<ProductAttributeCombination>();
 
-        return await query.Table.Where(c => c.ProductId == id).ToListAsync();
+        return await repository.Table.Where(c => c.ProductId == id).ToListAsync();
     }
 
     /// <summary>
     /// Получить комбинации атрибутов товаров по GTIN
     /// </summary>
-    /// <param name="productService"></param>
+    /// <param name="productAttributeService"></param>
     /// <param name="gtin">Товар GTIN</param>
     /// <returns></returns>
-    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByGtinAsync(this IProductAttributeService productService, string gtin)
+    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByGtinAsync(this IProductAttributeService productAttributeService, string gtin)
     {
-        var query = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
-        return await query.Table
+        var repository = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
+        return await repository.Table
             .Where(c => c.Gtin == gtin)
             .ToListAsync();
     }
@@ -37,13 +37,13 @@ public static class ProductAttributeServiceExtentions
     /// <summary>
     /// Получить комбинации атрибутов товаров по MPN
     /// </summary>
-    /// <param name="productService"></param>
+    /// <param name="productAttributeService"></param>
     /// <param name="mpn">Товар MPN</param>
     /// <returns></returns>
-    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByManufacturerPartNumberAsync(this IProductAttributeService productService, string mpn)
+    public static async Task<IList<ProductAttributeCombination>> GetProductAttributeCombinationByManufacturerPartNumberAsync(this IProductAttributeService productAttributeService, string mpn)
     {
-        var query = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
-        return await query.Table
+        var repository = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>();
+        return await repository.Table
             .Where(c => c.ManufacturerPartNumber == mpn)
             .ToListAsync();
     }

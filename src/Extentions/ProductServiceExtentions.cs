@@ -18,8 +18,8 @@ public static class ProductServiceExtentions
     /// <returns></returns>
     public static async Task<IList<Product>> GetProductByGtinAsync(this IProductService productService, string gtin)
     {
-        var query = EngineContext.Current.Resolve<IRepository<Product>>();
-        return await query.Table
+        var repository = EngineContext.Current.Resolve<IRepository<Product>>();
+        return await repository.Table
             .Where(c => c.Gtin == gtin && !c.Deleted)
             .ToListAsync();
     }
@@ -32,8 +32,8 @@ public static class ProductServiceExtentions
     /// <returns></returns>
     public static async Task<IList<Product>> GetProductByManufacturerPartNumberAsync(this IProductService productService, string mpn)
     {
-        var query = EngineContext.Current.Resolve<IRepository<Product>>();
-        return await query.Table
+        var repository = EngineContext.Current.Resolve<IRepository<Product>>();
+        return await repository.Table
             .Where(c => c.ManufacturerPartNumber == mpn && !c.Deleted)
             .ToListAsync();
     }
