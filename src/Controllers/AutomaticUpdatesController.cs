@@ -143,37 +143,37 @@ public class AutomaticUpdatesController : BaseAdminController
 
         importTemplate.FTPSettingsXML = _attributeParser.SetFTPServerFingerprint(importTemplate.FTPSettingsXML, model.FTPSettings.ServerFingerprint);
 
-        var Hours = new List<string>();
-        var Values = form["Hours"];
-        if (!StringValues.IsNullOrEmpty(Values))
+        var hours = new List<string>();
+        var hourValues = form["Hours"];
+        if (!StringValues.IsNullOrEmpty(hourValues))
         {
-            foreach (var item in Values.ToString().Split(new char[] { ','}, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var item in hourValues.ToString().Split(new char[] { ','}, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (!string.IsNullOrWhiteSpace(item))
                 {
-                    Hours.Add(item);
+                    hours.Add(item);
                 }
             }
         }
 
-        var DayOfWeek = new List<string>();
-        var Table = form["DayOfWeek"];
-        if (!StringValues.IsNullOrEmpty(Table))
+        var daysOfWeek = new List<string>();
+        var dayOfWeekValues = form["DayOfWeek"];
+        if (!StringValues.IsNullOrEmpty(dayOfWeekValues))
         {
-            foreach (var item in Table.ToString().Split(new char[] { ','}, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var item in dayOfWeekValues.ToString().Split(new char[] { ','}, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (!string.IsNullOrWhiteSpace(item))
                 {
-                    DayOfWeek.Add(item);
+                    daysOfWeek.Add(item);
                 }
             }
         }
 
-        importTemplate.SheduleSettingsXML = _attributeParser.AddSheduleSettings(importTemplate.SheduleSettingsXML, DayOfWeek, Hours);
+        importTemplate.SheduleSettingsXML = _attributeParser.AddSheduleSettings(importTemplate.SheduleSettingsXML, daysOfWeek, hours);
 
     }
 
-    private string View(string viewName)
+    private string GetViewPath(string viewName)
     {
         return "~/Plugins/MelveVo.Feed.AutomaticUpdates/Views/" + viewName + ".cshtml";
     }
@@ -186,7 +186,7 @@ public class AutomaticUpdatesController : BaseAdminController
         //prepare model
         var model = await _automaticUpdatesFactory.PrepareUpdateTemplateSearchModelAsync(new UpdateTemplateSearchModel());
         await CheckLicenceAndShowMessageAsync();
-        return View(View("List"), model);
+        return View(GetViewPath("List"), model);
     }
 
     [HttpPost]
@@ -204,7 +204,7 @@ public class AutomaticUpdatesController : BaseAdminController
         //prepare model
         var model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(new UpdateTemplateModel(), null);
         await CheckLicenceAndShowMessageAsync();
-        return View(View("Edit"), model);
+        return View(GetViewPath("Edit"), model);
     }
 
     [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
@@ -233,7 +233,7 @@ public class AutomaticUpdatesController : BaseAdminController
         }
 
         model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(model, null, excludeProperties: false);
-        return View(View("Edit"), model);
+        return View(GetViewPath("Edit"), model);
     }
 
     [CheckPermission("MelveVo.AutomaticUpdates")]
@@ -251,7 +251,7 @@ public class AutomaticUpdatesController : BaseAdminController
 
         model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(model, importTemplate, excludeProperties: false);
         await CheckLicenceAndShowMessageAsync();
-        return View(View("Edit"), model);
+        return View(GetViewPath("Edit"), model);
     }
 
     [HttpPost, ParameterBasedOnFormName("save-continue", "continueEditing")]
@@ -291,7 +291,7 @@ public class AutomaticUpdatesController : BaseAdminController
 
         model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(model, importTemplate, excludeProperties: false);
         //If we got this far, something failed, redisplay form
-        return View(View("Edit"), model);
+        return View(GetViewPath("Edit"), model);
     }
 
     [HttpPost]
@@ -351,7 +351,7 @@ public class AutomaticUpdatesController : BaseAdminController
         ModelState.Remove(nameof(model.FTPSettings.Password));
 
         model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(model, importTemplate, excludeProperties: false);
-        return View(View("Edit"), model);
+        return View(GetViewPath("Edit"), model);
     }
 
     [HttpPost]
@@ -370,7 +370,7 @@ public class AutomaticUpdatesController : BaseAdminController
         //prepare model
         model = await _automaticUpdatesFactory.PrepareUpdateTemplateModelAsync(model, importTemplate, excludeProperties: false);
 
-        return View(View("UpdateTemplate/ReadColumnNames"), model);
+        return View(GetViewPath("UpdateTemplate/ReadColumnNames"), model);
     }
 
     [HttpPost]
@@ -467,14 +467,14 @@ public class AutomaticUpdatesController : BaseAdminController
             var importColumns = await _automaticUpdatesService.GetImportColumnsByImportTemplateIdAsync(originalFeed.Id);
             foreach (var item in importColumns)
             {
-                var import = new UpdateColumn
+                var importColumn = new UpdateColumn
                 {
                     ImportTemplateId = newFeed.Id,
                     ColumnDestinationId = item.ColumnDestinationId,
                     ColumnSource = item.ColumnSource,
                     PriceMarkup = item.PriceMarkup
                 };
-                await _automaticUpdatesService.InsertImportColumnAsync(import);
+                await _automaticUpdatesService.InsertImportColumnAsync(importColumn);
             }
 
             var message = await _localizationService.GetResourceAsync("Admin.Configuration.Fox.Copy.Success");
@@ -710,7 +710,7 @@ public class AutomaticUpdatesController : BaseAdminController
     {
         var model = await _automaticUpdatesFactory.PrepareReportSearchModelAsync(new ReportSearchModel());
         await CheckLicenceAndShowMessageAsync();
-        return View(View("Report/List"), model);
+        return View(GetViewPath("Report/List"), model);
     }
 
     [HttpPost]

@@ -48,13 +48,13 @@ public class AutomaticUpdatesSettingsController : BaseAdminController
     }
 
     #region Methods
-    void SuccessNotification(string msg, bool persistForTheNextRequest = true)
+    void SuccessNotification(string msg, bool encode = true)
     {
-        _notificationService.SuccessNotification(msg, persistForTheNextRequest);
+        _notificationService.SuccessNotification(msg, encode);
     }
-    void ErrorNotification(string msg, bool persistForTheNextRequest = true)
+    void ErrorNotification(string msg, bool encode = true)
     {
-        _notificationService.ErrorNotification(msg, persistForTheNextRequest);
+        _notificationService.ErrorNotification(msg, encode);
     }
     private string ViewWithBackButton(string name) => $"~/Administration/AutomaticUpdates/{name}.cshtml";
     private async Task DisplayProviderMessageAsync()
@@ -131,7 +131,7 @@ public class AutomaticUpdatesSettingsController : BaseAdminController
         var bytes = await _logger.ReadAllBytesAsync();
         if (bytes != null)
         {
-            return File(bytes, "application/octet-stream", Path.GetFileName(_logger.GetLogFilePath()));
+            return File(bytes, MimeTypes.ApplicationOctetStream, Path.GetFileName(_logger.GetLogFilePath()));
         }
         else
         {
