@@ -41,7 +41,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
         private readonly ILocalizationService _localizationService;
         private readonly IDateTimeHelper _dateTimeHelper;
         private readonly IImportManagerAttributeParser _importManagerAttributeParser;
-        private readonly IAutomaticUpdatesThread _continuousAutomaticUpdatesThreadManager;
+        private readonly IAutomaticUpdatesThread _automaticUpdatesThread;
         private readonly IStoreContext _storeContext;
 
         //AutomaticUpdates specific
@@ -71,7 +71,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
             this._localizationService = localizationService;
             this._dateTimeHelper = dateTimeHelper;
             this._importManagerAttributeParser = EngineContext.Current.Resolve<IImportManagerAttributeParser>();
-            this._continuousAutomaticUpdatesThreadManager = EngineContext.Current.Resolve<IAutomaticUpdatesThread>();
+            this._automaticUpdatesThread = EngineContext.Current.Resolve<IAutomaticUpdatesThread>();
             this._storeContext = storeContext;
 
             //AutomaticUpdates specific
@@ -94,7 +94,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
         #endregion
 
         #region Methods
-        private void PrepareStores(UpdateTemplateSearchModel updateTemplateSearchModel, UpdateTemplate updateTemplate)
+        private void PrepareUpdateTemplateSearchModel(UpdateTemplateSearchModel updateTemplateSearchModel, UpdateTemplate updateTemplate)
         {
             if (updateTemplateSearchModel is null)
                 throw new ArgumentNullException(nameof(updateTemplateSearchModel));
@@ -145,14 +145,14 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
                 return importTemplates.SelectAwait(async x =>
                 {
                     //fill in model values from the entity
-                    var upateTemplateModel = x.ToModel<UpdateTemplateModel>();
+                    var updateTemplateModel = x.ToModel<UpdateTemplateModel>();
 
                     // We do not need to display settings
-                    upateTemplateModel.FTPSettingsXML = null;
+                    updateTemplateModel.FTPSettingsXML = null;
 
                     // Prepare any aditional values
-                    await PrepareUpdateTemplateModelAsync(upateTemplateModel, x, true);
-                    return upateTemplateModel;
+                    await PrepareUpdateTemplateModelAsync(updateTemplateModel, x, true);
+                    return updateTemplateModel;
                 });
             });
         }
@@ -171,7 +171,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
 
             if (importTemplate != null)
             {
-                model.IsRunning = _continuousAutomaticUpdatesThreadManager.IsRunning(importTemplate);
+                model.IsRunning = _automaticUpdatesThread.IsRunning(importTemplate);
 
                 model.FullMessage = "";
                 if (model.IsRunning)
@@ -201,8 +201,8 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
             {
                 if (importTemplate != null)
                 {
-                    // Part related to specific objects in the search template (products, categories, manufacturers, statuses, dates, etc.)
-                    PrepareStores(model.UpdateTemplateSearchModel, importTemplate);
+                    // Search model of the template's grids
+                    PrepareUpdateTemplateSearchModel(model.UpdateTemplateSearchModel, importTemplate);
                 }
 
                 // FTP settings for import template
@@ -210,7 +210,6 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
                 string ftpHostNameStr = string.Empty;
                 string ftpPortStr = string.Empty;
                 string ftpUserNameStr = string.Empty;
-                string ftpServerFingerprintStr = string.Empty;
                 bool ftpPassiveModeBool = false;
 
                 if (importTemplate != null)
@@ -221,7 +220,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
                         out ftpHostNameStr,
                         out ftpPortStr,
                         out ftpUserNameStr,
-                        out ftpServerFingerprintStr,
+                        out _,
                         out ftpPassiveModeBool);
                 }
 
@@ -460,13 +459,13 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Factories
             var createdOnToValue = searchModel.CreatedOnTo == null ? null
                 : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.CreatedOnTo.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync()).AddDays(1);
 
-            ReportLevel? reportLevelId = searchModel.ReportLevelId > 0 ? (ReportLevel?)searchModel.ReportLevelId : null;
+            ReportLevel? reportLevel = searchModel.ReportLevelId > 0 ? (ReportLevel?)searchModel.ReportLevelId : null;
 
             //get import reports
             var importReports = await _automaticUpdatesService.GetAllImportReportsAsync(
                 createdOnFromValue, 
                 createdOnToValue, 
-                reportLevelId, 
+                reportLevel, 
                 importTemplateId: 0,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
