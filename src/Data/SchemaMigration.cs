@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Data
 
         public override void Up()
         {
-            DropUTableData();
+            DropTables();
 
             CreateTable<UpdateTemplate>();
             CreateTable<UpdateReport>();
@@ -26,10 +26,10 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Data
 
         public override void Down()
         {
-            DropUTableData();
+            DropTables();
         }
 
-        private void DropUTableData()
+        private void DropTables()
         {
             if (Schema.Table("MelveVo_AutomaticUpdates_Report").Column("Id").Exists())
                 Delete.Table("MelveVo_AutomaticUpdates_Report");

@@ -36,8 +36,8 @@ public static class FileUrlHelper
             return null;
         }
 
-        var settingsService = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
-        var showDebugInfo = settingsService.showDebugInfo;
+        var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
+        var showDebugInfo = automaticUpdatesSettings.showDebugInfo;
         var zendatraLogger = new ZENDATRALogger(showDebugInfo);
 
         var httpClientFactory = EngineContext.Current.Resolve<IHttpClientFactory>();
@@ -46,8 +46,7 @@ public static class FileUrlHelper
 
         try
         {
-            var bytes = await httpClient.GetByteArrayAsync(file);
-            return bytes;
+            return await httpClient.GetByteArrayAsync(file);
         }
         catch (Exception exc)
         {

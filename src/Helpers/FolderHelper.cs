@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
 
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new ZENDATRALogger(showDebugInfo);
+            var zendatraLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try
@@ -39,7 +39,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
                 
                 if (showDebugInfo)
                 {
-                    await fnsLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, folderPath: '{folderPath}', original FileFolder: '{importTemplate.FileFolder}'");
+                    await zendatraLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, folderPath: '{folderPath}', original FileFolder: '{importTemplate.FileFolder}'");
                 }
 
                 //try to get the list of all defined files using supported patterns in the selected folder
@@ -60,7 +60,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
 
                 if (showDebugInfo)
                 {
-                    await fnsLogger.LogMessageAsync(
+                    await zendatraLogger.LogMessageAsync(
                         $"Update Template ID {importTemplate.Id},  Full folderPath '{folderPath}', pattern: '{pattern}', dir: '{dir}'");
                 }
 
@@ -98,7 +98,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
                 errors.Add($"Problem getting files from Folder ({importTemplate.FileFolder}): {ex.Message}");
                 if (showDebugInfo)
                 {
-                    await fnsLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error getting files from Folder {importTemplate.FileFolder}, error: {ex.Message}");
+                    await zendatraLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error getting files from Folder {importTemplate.FileFolder}, error: {ex.Message}");
                 }
                 await EngineContext.Current.Resolve<ILogger>().ErrorAsync($"Error getting files from Folder ({importTemplate.FileFolder}) importing into Template ID {importTemplate.Id}",ex);
             }
@@ -116,7 +116,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
 
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new ZENDATRALogger(showDebugInfo);
+            var zendatraLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try
@@ -128,7 +128,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
                 errors.Add($"Problem getting file: {file}, error: {ex.Message}");
                 if (showDebugInfo)
                 {
-                    await fnsLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error getting file: {file}, error: {ex.Message}");
+                    await zendatraLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error getting file: {file}, error: {ex.Message}");
                 }
                 await EngineContext.Current.Resolve<ILogger>().ErrorAsync($"Error getting file: {file} importing into Template ID {importTemplate.Id}",ex);
                 return null;
@@ -139,7 +139,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
         {
             var automaticUpdatesSettings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
             bool showDebugInfo = automaticUpdatesSettings.showDebugInfo;
-            var fnsLogger = new ZENDATRALogger(showDebugInfo);
+            var zendatraLogger = new ZENDATRALogger(showDebugInfo);
             var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             try
@@ -151,7 +151,7 @@ namespace MelveVo.Plugin.Feed.AutomaticUpdates.Helpers
                 errors.Add($"Problem deleting file ({file}), error: {ex.Message}");
                 if (showDebugInfo)
                 {
-                    await fnsLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error deleting file ({file}), error: {ex.Message}");
+                    await zendatraLogger.LogMessageAsync($"Update Template ID {importTemplate.Id}, Error deleting file ({file}), error: {ex.Message}");
                 }
                 await EngineContext.Current.Resolve<ILogger>().ErrorAsync($"Error deleting file ({file}) importing into Template ID {importTemplate.Id}",ex);
             }

@@ -25,7 +25,7 @@ public static class UploadZipFileHelper
         List<string> files = [];
         var settings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
         bool showDebugInfo = settings.showDebugInfo;
-        var _logger = new ZENDATRALogger(showDebugInfo);
+        var zendatraLogger = new ZENDATRALogger(showDebugInfo);
         var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
         var dir = fileProvider.Combine(fileProvider.MapPath("~/content/files"), AutomaticUpdatesDefaults.IMPORTS_DIRECTORY);
         string importfile = fileProvider.Combine(dir, UploadZipFileHelper.CreateImportFileName(importTemplate));
@@ -82,7 +82,7 @@ public static class UploadZipFileHelper
             {
                 errors.Add($"Import file (ZIP) {importfile}. Error message: {exc.Message}");
                 if (showDebugInfo)
-                    await _logger.LogMessageAsync($"Import template ID: {importTemplate.Id} Import file (ZIP) {importfile}. Error message: {exc.Message}");
+                    await zendatraLogger.LogMessageAsync($"Import template ID: {importTemplate.Id} Import file (ZIP) {importfile}. Error message: {exc.Message}");
             }
         }
         else if (importTemplate.FileSource == FileSource.UploadFile)
@@ -110,18 +110,17 @@ public static class UploadZipFileHelper
         }
         var settings = EngineContext.Current.Resolve<AutomaticUpdatesSettings>();
         bool showDebugInfo = settings.showDebugInfo;
-        var _logger = new ZENDATRALogger(showDebugInfo);
+        var zendatraLogger = new ZENDATRALogger(showDebugInfo);
         var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
         try
         {
-            var fileBytes = await fileProvider.ReadAllBytesAsync(file);
-            return fileBytes;
+            return await fileProvider.ReadAllBytesAsync(file);
         }
         catch (Exception exc)
         {
             errors.Add($"File {file} is locked by another application or you have no permission to read it. Error message: {exc.Message}");
             if (showDebugInfo)
-                await _logger.LogMessageAsync($"Import template ID: {importTemplate.Id} File {file} is locked by another application or you have no permission to read it. Error message: {exc.Message}");
+                await zendatraLogger.LogMessageAsync($"Import template ID: {importTemplate.Id} File {file} is locked by another application or you have no permission to read it. Error message: {exc.Message}");
             var logger = EngineContext.Current.Resolve<Nop.Services.Logging.ILogger>();
             await logger.ErrorAsync($"File {file} is locked by another application or you have no permission to read it.(Import template ID: {importTemplate.Id}) ", exc);
             return null;
@@ -153,7 +152,7 @@ public static class UploadZipFileHelper
         var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
         var dir = fileProvider.Combine(fileProvider.MapPath("~/content/files"), AutomaticUpdatesDefaults.IMPORTS_DIRECTORY);
         string zipfile = fileProvider.Combine(dir, UploadZipFileHelper.CreateImportFileName(importTemplate));
-        string dir2 = fileProvider.Combine(dir, importTemplate.Id.ToString());
+        string unZipFolder = fileProvider.Combine(dir, importTemplate.Id.ToString());
         try
         {
             //delete if exists
@@ -161,9 +160,9 @@ public static class UploadZipFileHelper
             {
                 fileProvider.DeleteFile(zipfile);
             }
-            if (fileProvider.DirectoryExists(dir2))
+            if (fileProvider.DirectoryExists(unZipFolder))
             {
-                fileProvider.DeleteDirectory(dir2);
+                fileProvider.DeleteDirectory(unZipFolder);
             }
         }
         catch

@@ -47,7 +47,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
             companyNode = new AdminMenuItem
             {
                 Visible = true,
-                SystemName = "Company.Title",
+                SystemName = AutomaticUpdatesDefaults.CompanyTitle,
                 Title = "Company.Title",
                 IconClass = "far fa-dot-circle",
             };
